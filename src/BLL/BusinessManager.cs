@@ -1,0 +1,42 @@
+using CallaRa.Import.Model;
+using StructureMap;
+using System;
+
+namespace CallaRa.Import.BLL
+{
+    /// <summary>
+    /// 业务管理类
+    /// </summary>
+    public class BusinessManager
+    {
+        /// <summary>
+        /// 创建一个对象
+        /// </summary>
+        /// <typeparam name="T"></typeparam>
+        /// <param name="importMethod"></param>
+        /// <returns></returns>
+        public static T CreateInstance<T>(Model.Enumeration.ApiName importMethod)
+        {
+            // Default has no named registration and is rejected before the container is asked.
+            if (importMethod == Model.Enumeration.ApiName.Default)
+                throw new Exception("未实现");
+            try
+            {
+                // Implementations are registered under the enum member's name, e.g. ApiName.X is
+                // looked up as "X".
+                var obj = ObjectFactory.GetNamedInstance<T>(importMethod.ToString());
+
+                Type type = obj.GetType();
+
+                return obj;
+            }
+            catch
+            {
+                // Any container failure becomes the same "未实现" exception, and the original cause
+                // is dropped.
+                throw new Exception("未实现");
+            }
+
+        }
+    }
+}
