@@ -170,7 +170,7 @@ namespace CallaRa.Import.BLL
                 IFont font_err = hssfworkbook.CreateFont();
                 font_err.Boldweight = (short)FontBoldWeight.Bold;//加粗
                 font_err.FontName = "微软雅黑";//微软雅黑
-                font_err.Color = IndexedColors.RED.Index;//字体颜色
+                font_err.Color = IndexedColors.Red.Index;//字体颜色
                 cellstyle_defErr.SetFont(font_err);
 
 

@@ -4,7 +4,6 @@ using System.Web;
 using System.Windows.Forms;
 using CallaRa.Import.Model;
 using CallaRa.Import.Model.BatchExport;
-using CallaRa.Import.Model.BillMust;
 using CallaRa.Import.Utils;
 using Newtonsoft.Json;
 using NPOI.HSSF.UserModel;
@@ -246,7 +245,7 @@ namespace CallaRa.Import.BLL
             IsExecuting = false;
         }
 
-        private void SaveFile(List<string> tempFiles)
+        internal void SaveFile(List<string> tempFiles)
         {
             SaveFileDialog sfd = new SaveFileDialog();
             sfd.Title = "请选择文件保存位置";
@@ -480,7 +479,7 @@ namespace CallaRa.Import.BLL
             font.Boldweight = (short)FontBoldWeight.Bold;//加粗  
             font.FontHeightInPoints = (short)16;
             style.SetFont(font);
-            style.Alignment = HorizontalAlignment.Center;
+            style.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
             titleCell.CellStyle = style;
             titleCell.SetCellValue(title);
             sheet.AddMergedRegion(new CellRangeAddress(0, 0, 0, 16));//合并列，设定标题显示范围为1至17列
@@ -497,7 +496,7 @@ namespace CallaRa.Import.BLL
                 font2.Boldweight = (short)FontBoldWeight.Bold;//加粗  
                 font2.FontHeightInPoints = (short)10;
                 style2.SetFont(font2);
-                style2.Alignment = HorizontalAlignment.Center;
+                style2.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
 
                 int j = 0;
 
@@ -729,7 +728,7 @@ namespace CallaRa.Import.BLL
         /// 删除临时文件
         /// </summary>
         /// <param name="tempFilePath"></param>
-        private void Clear(string tempFilePath)
+        internal void Clear(string tempFilePath)
         {
             if (File.Exists(tempFilePath))
             {

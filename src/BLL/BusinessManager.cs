@@ -17,8 +17,8 @@ namespace CallaRa.Import.BLL
         /// <returns></returns>
         public static T CreateInstance<T>(Model.Enumeration.ApiName importMethod)
         {
-            // Default has no named registration and is rejected before the container is asked.
-            if (importMethod == Model.Enumeration.ApiName.Default)
+            // None has no named registration and is rejected before the container is asked.
+            if (importMethod == Model.Enumeration.ApiName.None)
                 throw new Exception("未实现");
             try
             {

@@ -194,7 +194,7 @@ namespace CallaRa.Import.BLL
                     }
 
                     //数据类型<->如果该行没有填写，则跳过；
-                    if (current.DataType == CallaRa.Import.Model.Enumeration.DataType.Regex)
+                    if (current.DataType == CallaRa.Import.Model.Enumeration.DataType.None)
                     {
                         // Empty cells skip the pattern check. A nonempty value only has to match
                         // somewhere in the text unless the pattern itself is anchored.

@@ -147,7 +147,7 @@ namespace CallaRa.Import.BLL
                             }
                             // Custom columns are checked only against their pattern and skip the
                             // sign and zero checks.
-                            if (Cfg.DataType == DataType.Custom)
+                            if (Cfg.DataType == DataType.None)
                             {
                                 string expression = Cfg.Regex;
                                 if (!isNullOrEmpty && !Regex.IsMatch(strData, expression))

@@ -182,7 +182,7 @@ namespace CallaRa.Import.BLL
                     }
 
                     //数据类型<->如果该行没有填写，则跳过；
-                    if (current.DataType == CallaRa.Import.Model.Enumeration.DataType.Regex)
+                    if (current.DataType == CallaRa.Import.Model.Enumeration.DataType.None)
                     {
                         string regex = current.Regex;
                         // Blank cells skip the pattern. A match anywhere in the value is enough

@@ -439,10 +439,10 @@ namespace CallaRa.Import.BLL
 
             ICellStyle headCellStyle = book.CreateCellStyle();
             IFont font = book.CreateFont();
-            font.Color = HSSFColor.BLACK.index;
+            font.Color = HSSFColor.Black.Index;
             headCellStyle.SetFont(font);
-            headCellStyle.Alignment = HorizontalAlignment.CENTER;
-            headCellStyle.VerticalAlignment = VerticalAlignment.CENTER;
+            headCellStyle.Alignment = HorizontalAlignment.Center;
+            headCellStyle.VerticalAlignment = VerticalAlignment.Center;
 
             headRow.HeightInPoints = 25;
 
@@ -463,7 +463,7 @@ namespace CallaRa.Import.BLL
 
                 ICell headCell = headRow.CreateCell(num);
                 headCell.CellStyle = headCellStyle;
-                headCell.SetCellType(CellType.STRING);
+                headCell.SetCellType(CellType.String);
                 headCell.SetCellValue(title);
 
                 num++;
@@ -501,10 +501,10 @@ namespace CallaRa.Import.BLL
 
             ICellStyle headCellStyle = book.CreateCellStyle();
             IFont font = book.CreateFont();
-            font.Color = HSSFColor.WHITE.index;
+            font.Color = HSSFColor.White.Index;
             headCellStyle.SetFont(font);
-            headCellStyle.Alignment = HorizontalAlignment.CENTER;
-            headCellStyle.VerticalAlignment = VerticalAlignment.CENTER;
+            headCellStyle.Alignment = HorizontalAlignment.Center;
+            headCellStyle.VerticalAlignment = VerticalAlignment.Center;
 
             headRow.HeightInPoints = 25;
 
@@ -524,7 +524,7 @@ namespace CallaRa.Import.BLL
 
                 ICell headCell = headRow.CreateCell(num);
                 headCell.CellStyle = headCellStyle;
-                headCell.SetCellType(CellType.STRING);
+                headCell.SetCellType(CellType.String);
                 headCell.SetCellValue(title);
 
                 num++;

@@ -270,7 +270,7 @@ namespace CallaRa.Import.BLL
                             }
                             // String columns are checked against col.Regex. Other types are parsed
                             // by CheckDataType, which may fill upObj with the converted value.
-                            if ((ValidateType)col.DataType == ValidateType.String)
+                            if (col.DataType == DataType.None)
                             {
                                 string reg1 = col.Regex;
                                 if (!isDataOk && !Regex.IsMatch(upValue, reg1))

@@ -286,7 +286,7 @@ namespace CallaRa.Import.BLL
                     }
 
                     //验证数据类型
-                    if (columnCfg.DataType == EnumDataType.String)
+                    if (columnCfg.DataType == Model.Enumeration.DataType.None)
                     {
                         string regex = columnCfg.Regex;
                         if (!isEmpty && !Regex.IsMatch(val, regex))
@@ -295,7 +295,7 @@ namespace CallaRa.Import.BLL
                         }
 
                     }
-                    else if (!isEmpty && !ImportUtils.CheckDataType(val, columnCfg.DataType, out matchVal))
+                    else if (!isEmpty && !ImportUtils.CheckDataType(val, columnCfg.DataType, ref matchVal))
                     {
                         errorMsg.Append("数据类型不对；");
                     }
@@ -442,10 +442,10 @@ namespace CallaRa.Import.BLL
             IRow row = sheet.CreateRow(0);//第一行标题样式
             ICellStyle headerStyle = workbook.CreateCellStyle();//标题风格
             IFont headerFont = workbook.CreateFont();//标题风格
-            headerFont.Color = HSSFColor.BLACK.index;
+            headerFont.Color = HSSFColor.Black.Index;
             headerStyle.SetFont(headerFont);
-            headerStyle.Alignment = HorizontalAlignment.CENTER;
-            headerStyle.VerticalAlignment = VerticalAlignment.CENTER;
+            headerStyle.Alignment = HorizontalAlignment.Center;
+            headerStyle.VerticalAlignment = VerticalAlignment.Center;
             row.HeightInPoints = 25;//行高
 
             int rowIndex = 0;
@@ -466,7 +466,7 @@ namespace CallaRa.Import.BLL
 
                 ICell cell = row.CreateCell(rowIndex);
                 cell.CellStyle = headerStyle;
-                cell.SetCellType(CellType.STRING);
+                cell.SetCellType(CellType.String);
                 cell.SetCellValue(title);
                 rowIndex++;
             }
@@ -491,10 +491,10 @@ namespace CallaRa.Import.BLL
             IRow row = sheet.CreateRow(0);//第一行标题样式
             ICellStyle headerStyle = workbook.CreateCellStyle();//标题风格
             IFont headerFont = workbook.CreateFont();//标题风格
-            headerFont.Color = HSSFColor.WHITE.index;
+            headerFont.Color = HSSFColor.White.Index;
             headerStyle.SetFont(headerFont);
-            headerStyle.Alignment = HorizontalAlignment.CENTER;
-            headerStyle.VerticalAlignment = VerticalAlignment.CENTER;
+            headerStyle.Alignment = HorizontalAlignment.Center;
+            headerStyle.VerticalAlignment = VerticalAlignment.Center;
             row.HeightInPoints = 25;//行高
 
             int rowIndex = 0;
@@ -512,7 +512,7 @@ namespace CallaRa.Import.BLL
 
                 ICell cell = row.CreateCell(rowIndex);
                 cell.CellStyle = headerStyle;
-                cell.SetCellType(CellType.STRING);
+                cell.SetCellType(CellType.String);
                 cell.SetCellValue(title);
                 rowIndex++;
             }

@@ -172,7 +172,7 @@ namespace CallaRa.Import.BLL
                         fieldMsgSb.Append("数据长度超过了系统允许长度；");
                     }
                     //2 数据格式，类型
-                    if (columnItem.DataType == DataType.Regex)
+                    if (columnItem.DataType == DataType.None)
                     {
                         string regex = columnItem.Regex;
                         // Empty values skip the format check. IsMatch accepts a match anywhere in
@@ -207,7 +207,7 @@ namespace CallaRa.Import.BLL
                     }
                     //3 判断必填
                     //3.1 完全必填
-                    if ((columnItem.IsRequired == (int)IsOrNotEnum.Yes) && string.IsNullOrEmpty(columnItem.AlternateSource) && isEmpty)
+                    if ((columnItem.IsRequired == 1) && string.IsNullOrEmpty(columnItem.AlternateSource) && isEmpty)
                     {
                         // Plain required applies only when there is no AlternateSource.
                         fieldMsgSb.Append("不能为空；");

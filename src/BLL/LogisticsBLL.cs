@@ -183,7 +183,7 @@ namespace CallaRa.Import.BLL
                     }
 
                     //验证数据类型
-                    if (columnCfg.DataType == EnumDataType.String)
+                    if (columnCfg.DataType == Model.Enumeration.DataType.None)
                     {
                         string regex = columnCfg.Regex;
                         if (!isEmpty && !Regex.IsMatch(val, regex))
@@ -191,7 +191,7 @@ namespace CallaRa.Import.BLL
                             errorMsg.Append("数据格式不对；");
                         }
                     }
-                    else if (!isEmpty && !ImportUtils.CheckDataType(val, columnCfg.DataType, out matchVal))
+                    else if (!isEmpty && !ImportUtils.CheckDataType(val, columnCfg.DataType, ref matchVal))
                     {
                         errorMsg.Append("数据类型不对；");
                     }

@@ -892,10 +892,10 @@ namespace CallaRa.Import.BLL
             var row = sheet.CreateRow(0);
             ICellStyle cellStyle = workbook.CreateCellStyle();
             IFont font = workbook.CreateFont();
-            font.Color = HSSFColor.BLACK.index;
+            font.Color = HSSFColor.Black.Index;
             cellStyle.SetFont(font);
-            cellStyle.Alignment = HorizontalAlignment.CENTER;
-            cellStyle.VerticalAlignment = VerticalAlignment.CENTER;
+            cellStyle.Alignment = HorizontalAlignment.Center;
+            cellStyle.VerticalAlignment = VerticalAlignment.Center;
             row.HeightInPoints = 25;
             int i = 0;
             int maxByteLen = 0;
@@ -911,7 +911,7 @@ namespace CallaRa.Import.BLL
                 sheet.SetColumnWidth(i, columnWidth);
                 var textCell = row.CreateCell(i);
                 textCell.CellStyle = cellStyle;
-                textCell.SetCellType(CellType.STRING);
+                textCell.SetCellType(CellType.String);
                 textCell.SetCellValue(text);
 
                 i++;
@@ -938,10 +938,10 @@ namespace CallaRa.Import.BLL
             var row = sheet.CreateRow(0);
             ICellStyle cellStyle = workbook.CreateCellStyle();
             IFont font = workbook.CreateFont();
-            font.Color = HSSFColor.WHITE.index;
+            font.Color = HSSFColor.White.Index;
             cellStyle.SetFont(font);
-            cellStyle.Alignment = HorizontalAlignment.CENTER;
-            cellStyle.VerticalAlignment = VerticalAlignment.CENTER;
+            cellStyle.Alignment = HorizontalAlignment.Center;
+            cellStyle.VerticalAlignment = VerticalAlignment.Center;
             row.HeightInPoints = 25;
             int i = 0;
             int maxByteLen = 0;
@@ -956,7 +956,7 @@ namespace CallaRa.Import.BLL
                 sheet.SetColumnWidth(i, columnWidth);
                 var textCell = row.CreateCell(i);
                 textCell.CellStyle = cellStyle;
-                textCell.SetCellType(CellType.STRING);
+                textCell.SetCellType(CellType.String);
                 textCell.SetCellValue(text);
 
                 i++;

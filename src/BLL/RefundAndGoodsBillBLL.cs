@@ -158,7 +158,7 @@ namespace CallaRa.Import.BLL
                                 sbError.Append("数据长度超过了系统允许长度；");
                             }
                             //正则校验
-                            if (tpl.DataType == DataType.RegularExpression)
+                            if (tpl.DataType == DataType.None)
                             {
                                 string pattern1 = tpl.Regex;
                                 if (!isEmpty && !Regex.IsMatch(cell, pattern1))
@@ -166,7 +166,7 @@ namespace CallaRa.Import.BLL
                                     sbError.Append("数据格式不对；");
                                 }
                             }
-                            else if (!isEmpty && !ImportUtils.CheckDataType(cell, tpl.DataType, out cellValue))
+                            else if (!isEmpty && !ImportUtils.CheckDataType(cell, tpl.DataType, ref cellValue))
                             {
                                 sbError.Append("数据类型不对；");
                             }

@@ -9,7 +9,6 @@ using NPOI.SS.UserModel;
 using CallaRa.Import.Model;
 using CallaRa.Import.Utils;
 using CallaRa.Import.Model.Bill;
-using CallaRa.Import.WebApiHelper;
 
 namespace CallaRa.Import.BLL
 {
@@ -274,7 +273,7 @@ namespace CallaRa.Import.BLL
                                 }
                             }
 
-                            if (colCfg.DataType == ColumnDataType.String)
+                            if (colCfg.DataType == Model.Enumeration.DataType.None)
                             {
                                 string regex = colCfg.Regex;
                                 if (!isNullorEmpty && !System.Text.RegularExpressions.Regex.IsMatch(strvalue, regex))
@@ -398,10 +397,10 @@ namespace CallaRa.Import.BLL
             IRow headerRow = sheet.CreateRow(0);
             ICellStyle cellSstyle = wk.CreateCellStyle();
             NPOI.SS.UserModel.IFont cellFontStyle = wk.CreateFont();
-            cellFontStyle.Color = NPOI.HSSF.Util.HSSFColor.BLACK.index;
+            cellFontStyle.Color = NPOI.HSSF.Util.HSSFColor.Black.Index;
             cellSstyle.SetFont(cellFontStyle);
-            cellSstyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.CENTER;
-            cellSstyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.CENTER;
+            cellSstyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+            cellSstyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
 
             headerRow.HeightInPoints = 25;
             int colCount = 0;
@@ -419,7 +418,7 @@ namespace CallaRa.Import.BLL
                 sheet.SetColumnWidth(colCount, width);
                 ICell cell = headerRow.CreateCell(colCount);
                 cell.CellStyle = cellSstyle;
-                cell.SetCellType(CellType.STRING);
+                cell.SetCellType(CellType.String);
                 cell.SetCellValue(text);
                 colCount++;
             }
@@ -445,10 +444,10 @@ namespace CallaRa.Import.BLL
             IRow headerRow = sheet.CreateRow(0);
             ICellStyle cellSstyle = wk.CreateCellStyle();
             NPOI.SS.UserModel.IFont cellFontStyle = wk.CreateFont();
-            cellFontStyle.Color = NPOI.HSSF.Util.HSSFColor.WHITE.index;
+            cellFontStyle.Color = NPOI.HSSF.Util.HSSFColor.White.Index;
             cellSstyle.SetFont(cellFontStyle);
-            cellSstyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.CENTER;
-            cellSstyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.CENTER;
+            cellSstyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+            cellSstyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
 
             headerRow.HeightInPoints = 25;
             int colCount = 0;
@@ -462,7 +461,7 @@ namespace CallaRa.Import.BLL
                 sheet.SetColumnWidth(colCount, width);
                 ICell cell = headerRow.CreateCell(colCount);
                 cell.CellStyle = cellSstyle;
-                cell.SetCellType(CellType.STRING);
+                cell.SetCellType(CellType.String);
                 cell.SetCellValue(text);
                 colCount++;
             }

@@ -298,7 +298,7 @@ namespace CallaRa.Import.BLL
                         // A DataType of Any is checked by pattern; other types go through
                         // CheckDataType, which may also give a converted value in obj3. Empty
                         // cells skip both checks.
-                        if (cfg3.DataType == DataType.Any)
+                        if (cfg3.DataType == DataType.None)
                         {
                             string str4 = cfg3.Regex;
                             if (!flag3 && !Regex.IsMatch(s, str4))
@@ -416,10 +416,10 @@ namespace CallaRa.Import.BLL
             NPOI.SS.UserModel.IRow row = sheet.CreateRow(0);
             NPOI.SS.UserModel.ICellStyle cellStyle = workbook.CreateCellStyle();
             NPOI.SS.UserModel.IFont font = workbook.CreateFont();
-            font.Color = NPOI.HSSF.Util.HSSFColor.BLACK.index;
+            font.Color = NPOI.HSSF.Util.HSSFColor.Black.Index;
             cellStyle.SetFont(font);
-            cellStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.CENTER;
-            cellStyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.CENTER;
+            cellStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+            cellStyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
             row.HeightInPoints = 25f;
             int index = 0;
             int maxLength = 0;
@@ -432,7 +432,7 @@ namespace CallaRa.Import.BLL
                 sheet.SetColumnWidth(index, num4);
                 NPOI.SS.UserModel.ICell cell = row.CreateCell(index);
                 cell.CellStyle = cellStyle;
-                cell.SetCellType(NPOI.SS.UserModel.CellType.STRING);
+                cell.SetCellType(NPOI.SS.UserModel.CellType.String);
                 cell.SetCellValue(customName);
                 index++;
             }
@@ -461,10 +461,10 @@ namespace CallaRa.Import.BLL
             NPOI.SS.UserModel.IRow row = sheet.CreateRow(0);
             NPOI.SS.UserModel.ICellStyle cellStyle = workbook.CreateCellStyle();
             NPOI.SS.UserModel.IFont font = workbook.CreateFont();
-            font.Color = NPOI.HSSF.Util.HSSFColor.WHITE.index;
+            font.Color = NPOI.HSSF.Util.HSSFColor.White.Index;
             cellStyle.SetFont(font);
-            cellStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.CENTER;
-            cellStyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.CENTER;
+            cellStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+            cellStyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
             row.HeightInPoints = 25f;
             int index = 0;
             int maxLength = 0;
@@ -477,7 +477,7 @@ namespace CallaRa.Import.BLL
                 sheet.SetColumnWidth(index, num4);
                 NPOI.SS.UserModel.ICell cell = row.CreateCell(index);
                 cell.CellStyle = cellStyle;
-                cell.SetCellType(NPOI.SS.UserModel.CellType.STRING);
+                cell.SetCellType(NPOI.SS.UserModel.CellType.String);
                 cell.SetCellValue(customName);
                 index++;
             }

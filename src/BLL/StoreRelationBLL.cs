@@ -259,7 +259,7 @@ namespace CallaRa.Import.BLL
                         {
                             builder2.Append("数据长度超过了系统允许长度；");
                         }
-                        if (cfg3.DataType == DataType.Any)
+                        if (cfg3.DataType == DataType.None)
                         {
                             string str4 = cfg3.Regex;
                             if (!flag2 && !Regex.IsMatch(s, str4))

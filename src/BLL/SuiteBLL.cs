@@ -400,7 +400,7 @@ namespace CallaRa.Import.BLL
                                 sbErrMsgCell.Append("数据长度超过了系统允许长度；");
                             }
                             //检查用户输入的数据
-                            if (newCols.DataType == DataType.Regex)//检测是否符合正则表达式
+                            if (newCols.DataType == DataType.None)//检测是否符合正则表达式
                             {
                                 // Empty cells skip the format and type checks. Only the required
                                 // check below judges emptiness.
@@ -526,10 +526,10 @@ namespace CallaRa.Import.BLL
 
             ICellStyle psd = hssfworkbook.CreateCellStyle();
             IFont newFont = hssfworkbook.CreateFont();
-            newFont.Color = HSSFColor.BLACK.index;
+            newFont.Color = HSSFColor.Black.Index;
             psd.SetFont(newFont);
-            psd.Alignment = HorizontalAlignment.CENTER;
-            psd.VerticalAlignment = VerticalAlignment.CENTER;
+            psd.Alignment = HorizontalAlignment.Center;
+            psd.VerticalAlignment = VerticalAlignment.Center;
             headerRow.HeightInPoints = 25;
 
             int i = 0;
@@ -548,7 +548,7 @@ namespace CallaRa.Import.BLL
 
                 NPOI.SS.UserModel.ICell fromCell = headerRow.CreateCell(i);
                 fromCell.CellStyle = psd;
-                fromCell.SetCellType(CellType.STRING);
+                fromCell.SetCellType(CellType.String);
                 fromCell.SetCellValue(columnName);
                 i++;
                 #endregion
@@ -583,10 +583,10 @@ namespace CallaRa.Import.BLL
 
             ICellStyle psd = hssfworkbook.CreateCellStyle();
             IFont newFont = hssfworkbook.CreateFont();
-            newFont.Color = HSSFColor.WHITE.index;
+            newFont.Color = HSSFColor.White.Index;
             psd.SetFont(newFont);
-            psd.Alignment = HorizontalAlignment.CENTER;
-            psd.VerticalAlignment = VerticalAlignment.CENTER;
+            psd.Alignment = HorizontalAlignment.Center;
+            psd.VerticalAlignment = VerticalAlignment.Center;
             headerRow.HeightInPoints = 25;
 
             int i = 0;
@@ -602,7 +602,7 @@ namespace CallaRa.Import.BLL
 
                 NPOI.SS.UserModel.ICell fromCell = headerRow.CreateCell(i);
                 fromCell.CellStyle = psd;
-                fromCell.SetCellType(CellType.STRING);
+                fromCell.SetCellType(CellType.String);
                 fromCell.SetCellValue(columnName);
                 i++;
                 #endregion

@@ -174,7 +174,7 @@ namespace CallaRa.Import.BLL
                                 sbErrMsgCell.Append("数据长度超过了系统允许长度；");
                             }
                             //检查用户输入的数据
-                            if (newCols.DataType == DataType.Regex)//检测是否符合正则表达式
+                            if (newCols.DataType == DataType.None)//检测是否符合正则表达式
                             {
                                 string reg = newCols.Regex;
                                 if (!isNullOrEmptyVal && !Regex.IsMatch(val, reg))
