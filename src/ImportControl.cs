@@ -270,8 +270,8 @@ namespace CallaRa.Import
             //2.转化数据
             cmd.ShowOpaqueLayer(this, 125, true);
             string err = string.Empty;
-            List<ImportResult> list;
-            var dt = _bus.ConvertTo(dtxls, out err, out list);
+            List<ImportResult> list = null;
+            var dt = _bus.ConvertTo(dtxls, ref err, ref list);
             if (!string.IsNullOrEmpty(err))
             {
                 cmd.HideOpaqueLayer();
@@ -491,7 +491,7 @@ namespace CallaRa.Import
                 {
                     var err = string.Empty;
                     List<string> fields = new List<string>();
-                    orderBLL.ReadCustomTpl(path, out fields, out err);
+                    orderBLL.ReadCustomTpl(path, ref fields, ref err);
                     p.ListField = fields;
                     result.IsSuccess = string.IsNullOrEmpty(err);
                     result.Data = p;
@@ -539,7 +539,7 @@ namespace CallaRa.Import
             cmd.ShowOpaqueLayer(this, 125, true);
             List<ImportStoreRelationModel> list = null;
             string err = string.Empty;
-            var dt = eshopGoodsBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, out err, out list);
+            var dt = eshopGoodsBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, ref err, ref list);
             if (!string.IsNullOrEmpty(err))
             {
                 Refresh(dt);
@@ -645,7 +645,7 @@ namespace CallaRa.Import
             cmd.ShowOpaqueLayer(this, 125, true);
             List<ImportStoreRelationModel> list = null;
             string err = string.Empty;
-            var dt = storeRelationBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, out err, out list);
+            var dt = storeRelationBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, ref err, ref list);
             if (!string.IsNullOrEmpty(err))
             {
                 Refresh(dt);
@@ -752,7 +752,7 @@ namespace CallaRa.Import
                 return;
             }
             currentParam = p;
-            var listTpl = orderBLL.GetCurrentTpl(p.ZT);
+            var listTpl = orderBLL.GetCurrentTpl(p.ZT, false, true);
             ListBoxTpl.DisplayMember = "TplName";
             ListBoxTpl.DataSource = listTpl;
             ShowForm(true);
@@ -883,7 +883,7 @@ namespace CallaRa.Import
             cmd.ShowOpaqueLayer(this, 125, true);
             string err = string.Empty;
             List<ImportOrderModel> list = null;
-            DataTable dt = orderBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, out err, out list);
+            DataTable dt = orderBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, ref err, ref list);
             if (!string.IsNullOrEmpty(err))
             {
                 cmd.HideOpaqueLayer();
@@ -912,7 +912,7 @@ namespace CallaRa.Import
             cmd.ShowOpaqueLayer(this, 125, true);
             List<ImportLigistModel> list = null;
             string err = string.Empty;
-            var dt = logisticsBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, out err, out list);
+            var dt = logisticsBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, ref err, ref list);
             if (!string.IsNullOrEmpty(err))
             {
                 Refresh(dt);
@@ -1373,7 +1373,7 @@ namespace CallaRa.Import
             //2.转化数据
             string err = string.Empty;
             List<ImportOrderModel> list = null;
-            DataTable dt = orderBLL.ConvertData(currentParam, currentTpl, tempTable, out err, out list);
+            DataTable dt = orderBLL.ConvertData(currentParam, currentTpl, tempTable, ref err, ref list);
             if (!string.IsNullOrEmpty(err))
             {
                 Refresh(dt);
@@ -1494,7 +1494,7 @@ namespace CallaRa.Import
                     int plus = tpl.TplPath.EndsWith(".xls") ? 3 : 4;
                     File.Delete(string.Format("{0}cfg", tpl.TplPath.Substring(0, tpl.TplPath.Length - plus)));
                     MessageBox.Show("删除模版成功！", "管家婆全渠道服务工具", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                    ListBoxTpl.DataSource = orderBLL.GetCurrentTpl(currentParam.ZT);
+                    ListBoxTpl.DataSource = orderBLL.GetCurrentTpl(currentParam.ZT, false, true);
                 }
                 catch (Exception ex)
                 {
@@ -1519,7 +1519,7 @@ namespace CallaRa.Import
                     var path = Path.GetFullPath(ofd.FileName);
                     List<string> fields = new List<string>();
                     var err = string.Empty;
-                    DataTable dt = orderBLL.ReadCustomTpl(path, out fields, out err);
+                    DataTable dt = orderBLL.ReadCustomTpl(path, ref fields, ref err);
                     if (dt == null)
                     {
                         cmd.HideOpaqueLayer();
@@ -1567,7 +1567,7 @@ namespace CallaRa.Import
             var result = string.IsNullOrEmpty(err);
             if (result)
             {
-                ListBoxTpl.DataSource = orderBLL.GetCurrentTpl(currentParam.ZT);
+                ListBoxTpl.DataSource = orderBLL.GetCurrentTpl(currentParam.ZT, false, true);
             }
             MessageBox.Show(result ? "保存成功" : string.Format("保存失败：{0}", err), "管家婆全渠道服务工具", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         }
@@ -1591,7 +1591,7 @@ namespace CallaRa.Import
             {
                 var fields = new List<string>();
                 var err = string.Empty;
-                DataTable dt = orderBLL.LoadCustomTpl(tpl.TplPath, out fields, out err);
+                DataTable dt = orderBLL.LoadCustomTpl(tpl.TplPath, ref fields, ref err);
                 if (dt == null)
                 {
                     ClearDataSource();
@@ -1675,7 +1675,7 @@ namespace CallaRa.Import
             cmd.ShowOpaqueLayer(this, 125, true);
             List<ImportLigistModel> list = null;
             string err = string.Empty;
-            var dt = relationBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, out err, out list);
+            var dt = relationBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, ref err, ref list);
             if (!string.IsNullOrEmpty(err))
             {
                 Refresh(dt);
@@ -1826,7 +1826,7 @@ namespace CallaRa.Import
             cmd.ShowOpaqueLayer(this, 125, true);
             List<ImportLigistModel> list = null;
             string err = string.Empty;
-            var dt = goodsBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, out err, out list);
+            var dt = goodsBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, ref err, ref list);
             if (!string.IsNullOrEmpty(err))
             {
                 Refresh(dt);
@@ -1938,7 +1938,7 @@ namespace CallaRa.Import
             cmd.ShowOpaqueLayer(this, 125, true);
             List<ImportLigistModel> list = null;
             string err = string.Empty;
-            var dt = suiteBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, out err, out list);
+            var dt = suiteBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, ref err, ref list);
             if (!string.IsNullOrEmpty(err))
             {
                 Refresh(dt);
@@ -2045,7 +2045,7 @@ namespace CallaRa.Import
             cmd.ShowOpaqueLayer(this, 125, true);
             List<ImportLigistModel> list = null;
             string err = string.Empty;
-            var dt = logisticCostBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, out err, out list);
+            var dt = logisticCostBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, ref err, ref list);
             if (!string.IsNullOrEmpty(err))
             {
                 Refresh(dt);
@@ -2241,7 +2241,7 @@ namespace CallaRa.Import
             cmd.ShowOpaqueLayer(this, 125, true);
             List<ImportLigistModel> list = null;
             string err = string.Empty;
-            var dt = storeBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, out err, out list);
+            var dt = storeBLL.ConvertData(currentParam, currentTpl, tmpXlsDt, ref err, ref list);
             if (!string.IsNullOrEmpty(err))
             {
                 Refresh(dt);

@@ -10,6 +10,14 @@ namespace CallaRa.Import.BLL
     public class BusinessManager
     {
         /// <summary>
+        /// 按 [PluginFamily] 和 [Pluggable] 注册本程序集的插件（只执行一次）
+        /// </summary>
+        static BusinessManager()
+        {
+            ObjectFactory.Initialize(x => x.Scan(s => s.AssemblyContainingType<Interfaces.IBusiness>()));
+        }
+
+        /// <summary>
         /// 创建一个对象
         /// </summary>
         /// <typeparam name="T"></typeparam>
