@@ -2,6 +2,8 @@ using CallaRa.Import.BLL;
 using CallaRa.Import.BLL.Interfaces;
 using CallaRa.Import.Model.Enumeration;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 
 namespace CallaRa.Import.Tests
@@ -9,17 +11,19 @@ namespace CallaRa.Import.Tests
     public class BusinessManagerTests
     {
         /// <summary>
+        /// 有插件的ApiName成员
+        /// </summary>
+        public static readonly IEnumerable<object[]> PlugIns = new[]
+        {
+            ApiName.ForbidSendAreaImport, ApiName.EShopSenderInfo, ApiName.WhsSenderInfo, ApiName.LogisticSenderInfo,
+            ApiName.JustRefundImport, ApiName.RefundAndGoodsImport, ApiName.ExchangeImport, ApiName.GoodsWhsMatchImport
+        }.Select(x => new object[] { x });
+
+        /// <summary>
         /// 八个插件都按ApiName的成员名找到，None没有插件
         /// </summary>
         [Theory]
-        [InlineData(ApiName.ForbidSendAreaImport)]
-        [InlineData(ApiName.EShopSenderInfo)]
-        [InlineData(ApiName.WhsSenderInfo)]
-        [InlineData(ApiName.LogisticSenderInfo)]
-        [InlineData(ApiName.JustRefundImport)]
-        [InlineData(ApiName.RefundAndGoodsImport)]
-        [InlineData(ApiName.ExchangeImport)]
-        [InlineData(ApiName.GoodsWhsMatchImport)]
+        [MemberData(nameof(PlugIns))]
         public void PlugInResolvesByApiName(ApiName api)
         {
             Assert.Equal(api, BusinessManager.CreateInstance<IBusiness>(api).ApiName);
