@@ -213,12 +213,12 @@ namespace CallaRa.Import
                 throw new Exception("选择的数据文件与模版不匹配");
             }
             //去掉成功的行
-            if (dt.Columns[0].ColumnName.Replace(" ", string.Empty) == "导入结果")
+            if (dt.Columns[dt.Columns.Count - 1].ColumnName.Replace(" ", string.Empty) == "导入结果")
             {
                 List<DataRow> listRemove = new List<DataRow>();
                 for (var i = 0; i < dt.Rows.Count; i++)
                 {
-                    if (dt.Rows[i] != null && dt.Rows[i][0].ToString().Trim() == "导入成功")
+                    if (dt.Rows[i] != null && dt.Rows[i][dt.Columns.Count - 1].ToString().Trim() == "导入成功")
                     {
                         listRemove.Add(dt.Rows[i]);
                     }
@@ -624,7 +624,7 @@ namespace CallaRa.Import
             {
                 return string.Empty;
             }
-            importType = 7;
+            importType = 8;
             currentParam = p;
             StoreRelationLoadAndImport();
             ShowForm(false);
@@ -1430,10 +1430,10 @@ namespace CallaRa.Import
                     LogisticCostLoadAndImport();
                     break;
                 case 7:
-                    StoreRelationLoadAndImport();
+                    StoreLoadAndImport();
                     break;
                 case 8:
-                    StoreLoadAndImport();
+                    StoreRelationLoadAndImport();
                     break;
                 case 10:
                     EShopGoodsLoadAndImport();
@@ -2223,7 +2223,7 @@ namespace CallaRa.Import
             {
                 return string.Empty;
             }
-            importType = 8;
+            importType = 7;
             currentParam = p;
             StoreLoadAndImport();
             ShowForm(false);

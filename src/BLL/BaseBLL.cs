@@ -54,6 +54,11 @@ namespace CallaRa.Import.BLL
         /// 物流费用
         /// </summary>
         private const string logisticCostSheetName = "物流费用明细";
+
+        /// <summary>
+        /// 门店
+        /// </summary>
+        private const string storeSheetName = "门店导入明细";
         /// <summary>
         /// 表格名称
         /// </summary>
@@ -99,14 +104,15 @@ namespace CallaRa.Import.BLL
 
             ImportUtils.IsFileInUse(filePath);
             int dataBeginRow = config == null ? 0 : config.DataBeginRow;
-            //商品和物流数据源从第二行开始
+            //商品关联、商品、订单商品转换关系和网店商品的表头在第二行（第一行为标题）
             if (importType == (int)QqdImportMethod.ERP_Goods_Import ||
-                importType == (int)QqdImportMethod.ERP_Logistics_Import ||
+                importType == (int)QqdImportMethod.ERP_Relation_Import ||
+                importType == (int)QqdImportMethod.ERP_ConverSetRelation_Import ||
                 importType == (int)QqdImportMethod.OMS_EShopGoods_Import)
             {
-                // These import types always keep their header at row index 2, overriding
-                // config.DataBeginRow.
-                dataBeginRow = 2;
+                // These import types always keep their header at row index 1, where the import
+                // reads it, overriding config.DataBeginRow.
+                dataBeginRow = 1;
             }
             using (FileStream fs1 = System.IO.File.OpenRead(filePath))
             {
@@ -130,8 +136,8 @@ namespace CallaRa.Import.BLL
                 }
                 int columnCount = 0;
                 // The header sits at row dataBeginRow, and result i goes to row i + 1 +
-                // dataBeginRow. For example, with dataBeginRow 2, the first result lands on row
-                // index 3.
+                // dataBeginRow. For example, with dataBeginRow 1, the first result lands on row
+                // index 2.
                 IRow row = sheet.GetRow(dataBeginRow);
                 //判断列里面是否存在“导入结果”这个字段
                 bool isexist = row.Cells.ToArray().Any(x => x.ToString() == "导入结果");
@@ -177,7 +183,7 @@ namespace CallaRa.Import.BLL
 
                 // Results are taken from dt in order, one per row actually written, not by i.
                 // Blank rows and rows already marked 导入成功 consume no result.
-                for (int i = sheet.FirstRowNum/*第一行*/; i < dt.Rows.Count; i++)//对所有结果集进行处理
+                for (int i = sheet.FirstRowNum/*第一行*/; i + 1 + dataBeginRow <= sheet.LastRowNum; i++)//对所有数据行进行处理
                 {
                     IRow col = sheet.GetRow(i + 1 + dataBeginRow);
                     if (col == null || col.LastCellNum <= 0)
@@ -197,7 +203,7 @@ namespace CallaRa.Import.BLL
                     {
                         continue;
                     }
-                    if (isexist && (col.Cells[col.LastCellNum - 1]) != null && (col.Cells[col.Cells.Count - 1]).ToString().Trim() == "导入成功")
+                    if (isexist && col.GetCell(col.LastCellNum - 1) != null && (col.Cells[col.Cells.Count - 1]).ToString().Trim() == "导入成功")
                     {
                         // A row that succeeded earlier keeps its mark and is not overwritten.
                         continue;//成功就不覆盖了。
@@ -267,9 +273,14 @@ namespace CallaRa.Import.BLL
                     break;
                 case QqdImportMethod.ERP_Relation_Import:
                 case QqdImportMethod.ERP_Goods_Import:
-                case QqdImportMethod.ERP_Store_Import:
+                case QqdImportMethod.ERP_ConverSetRelation_Import:
                     {
                         sheetName = "导出数据";
+                    }
+                    break;
+                case QqdImportMethod.ERP_Store_Import:
+                    {
+                        sheetName = storeSheetName;
                     }
                     break;
                 case QqdImportMethod.ERP_Suite_Import:
@@ -314,12 +325,13 @@ namespace CallaRa.Import.BLL
                 }
                 ImportUtils.IsFileInUse(filePath);
                 int dataBeginRow = config == null ? 0 : config.DataBeginRow;
-                //商品和物流数据源从第二行开始
+                //商品关联、商品、订单商品转换关系和网店商品的表头在第二行（第一行为标题）
                 if (importType == (int)QqdImportMethod.ERP_Goods_Import ||
-                    importType == (int)QqdImportMethod.ERP_Logistics_Import ||
+                    importType == (int)QqdImportMethod.ERP_Relation_Import ||
+                    importType == (int)QqdImportMethod.ERP_ConverSetRelation_Import ||
                     importType == (int)QqdImportMethod.OMS_EShopGoods_Import)
                 {
-                    dataBeginRow = 2;
+                    dataBeginRow = 1;
                 }
                 using (FileStream fs1 = System.IO.File.OpenRead(filePath))
                 {

@@ -5,7 +5,7 @@ using System.IO;
 namespace CallaRa.Import.Tests
 {
     /// <summary>
-    /// 测试用的Excel文件：表头在 headerRow 行，其下为数据，空文本不建单元格
+    /// 测试用的Excel文件：表头在 headerRow 行（其上第一行为标题），其下为数据，空文本不建单元格
     /// </summary>
     public static class Sheets
     {
@@ -13,6 +13,10 @@ namespace CallaRa.Import.Tests
         {
             var workbook = new HSSFWorkbook();
             var sheet = workbook.CreateSheet(sheetName);
+            if (headerRow > 0)
+            {
+                sheet.CreateRow(0).CreateCell(0).SetCellValue("标题");
+            }
             for (int r = 0; r <= rows.Length; r++)
             {
                 var cells = r == 0 ? headers : rows[r - 1];

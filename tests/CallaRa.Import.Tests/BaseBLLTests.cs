@@ -1,0 +1,75 @@
+using CallaRa.Import.BLL;
+using CallaRa.Import.Model.Enumeration;
+using CallaRa.Import.Utils;
+using System.Data;
+using System.Linq;
+using Xunit;
+
+namespace CallaRa.Import.Tests
+{
+    /// <summary>
+    /// 导出结果与清除导出结果：结果写在导入读取的表头旁，对应到各自的行
+    /// </summary>
+    public class BaseBLLTests
+    {
+        private static DataTable Results(params string[] texts)
+        {
+            var dt = new DataTable();
+            dt.Columns.Add("导入结果");
+            foreach (var text in texts)
+            {
+                dt.Rows.Add(text);
+            }
+            return dt;
+        }
+
+        private static object[] ResultColumn(string path, string sheet, int headerRow)
+        {
+            var read = XlsHelper.ReadExcel(path, sheet, headerRow);
+            Assert.Equal("导入结果", read.Columns[read.Columns.Count - 1].ColumnName);
+            return read.Rows.Cast<DataRow>().Select(r => r["导入结果"]).ToArray();
+        }
+
+        [Fact]
+        public void ResultsGoBesideTheHeaderOfRowOne()
+        {
+            var path = Sheets.Write("导出数据", 1, new[] { "商品编号", "SKU编号" }, new[] { "G1", "S1" }, new[] { "G2", "S2" });
+            var baseBLL = new BaseBLL();
+
+            Assert.Null(baseBLL.ExportResult(path, Results("导入成功", "导入失败：数据已存在"), (int)QqdImportMethod.ERP_Goods_Import));
+            Assert.Equal(new object[] { "导入成功", "导入失败：数据已存在" }, ResultColumn(path, "导出数据", 1));
+
+            Assert.Null(baseBLL.ClearImportResult(path, (int)QqdImportMethod.ERP_Goods_Import));
+            var read = XlsHelper.ReadExcel(path, "导出数据", 1);
+            Assert.Equal(new[] { "商品编号", "SKU编号" }, read.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal("G1", read.Rows[0]["商品编号"]);
+        }
+
+        [Fact]
+        public void StoreResultsKeepTheStoreSheet()
+        {
+            var path = Sheets.Write("门店导入明细", 0, new[] { "门店名称", "往来单位名称" }, new[] { "s1", "b1" }, new[] { "s2", "b2" });
+            var baseBLL = new BaseBLL();
+
+            Assert.Null(baseBLL.ExportResult(path, Results("导入失败：数据已存在", "导入成功"), (int)QqdImportMethod.ERP_Store_Import));
+            Assert.Equal(new object[] { "导入失败：数据已存在", "导入成功" }, ResultColumn(path, "门店导入明细", 0));
+            Assert.Null(baseBLL.ClearImportResult(path, (int)QqdImportMethod.ERP_Store_Import));
+            Assert.False(XlsHelper.ReadExcel(path, "门店导入明细", 0).Columns.Contains("导入结果"));
+        }
+
+        /// <summary>
+        /// 刷新并重新导入后再导出：已成功的行保留，其余行按顺序取新结果（明细行的单元格不连续）
+        /// </summary>
+        [Fact]
+        public void SecondExportKeepsSuccessesAndFillsTheRest()
+        {
+            var path = Sheets.Write("订单字段明细", 0, OrderBLLTests.Headers,
+                OrderBLLTests.Order("B001", "四川省", "2"), OrderBLLTests.Item("商品B", "1", "10"), OrderBLLTests.Order("B002", string.Empty, "1"));
+            var baseBLL = new BaseBLL();
+            Assert.Null(baseBLL.ExportResult(path, Results("导入成功", "导入成功", "导入失败：地址信息异常"), (int)QqdImportMethod.ERP_Order_Import));
+
+            Assert.Null(baseBLL.ExportResult(path, Results("导入成功"), (int)QqdImportMethod.ERP_Order_Import));
+            Assert.Equal(new object[] { "导入成功", "导入成功", "导入成功" }, ResultColumn(path, "订单字段明细", 0));
+        }
+    }
+}
