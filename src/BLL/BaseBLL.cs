@@ -91,6 +91,24 @@ namespace CallaRa.Import.BLL
         }
 
         /// <summary>
+        /// 导入读取的表头所在行
+        /// </summary>
+        private int GetDataBeginRow(int importType, TableCfg config)
+        {
+            //商品关联、商品、订单商品转换关系和网店商品的表头在第二行（第一行为标题）
+            if (importType == (int)QqdImportMethod.ERP_Goods_Import ||
+                importType == (int)QqdImportMethod.ERP_Relation_Import ||
+                importType == (int)QqdImportMethod.ERP_ConverSetRelation_Import ||
+                importType == (int)QqdImportMethod.OMS_EShopGoods_Import)
+            {
+                // These import types always keep their header at row index 1, where the import
+                // reads it, overriding config.DataBeginRow.
+                return 1;
+            }
+            return config == null ? 0 : config.DataBeginRow;
+        }
+
+        /// <summary>
         /// 导出结果到Excel
         /// </summary>
         /// <returns></returns>
@@ -103,17 +121,7 @@ namespace CallaRa.Import.BLL
             }
 
             ImportUtils.IsFileInUse(filePath);
-            int dataBeginRow = config == null ? 0 : config.DataBeginRow;
-            //商品关联、商品、订单商品转换关系和网店商品的表头在第二行（第一行为标题）
-            if (importType == (int)QqdImportMethod.ERP_Goods_Import ||
-                importType == (int)QqdImportMethod.ERP_Relation_Import ||
-                importType == (int)QqdImportMethod.ERP_ConverSetRelation_Import ||
-                importType == (int)QqdImportMethod.OMS_EShopGoods_Import)
-            {
-                // These import types always keep their header at row index 1, where the import
-                // reads it, overriding config.DataBeginRow.
-                dataBeginRow = 1;
-            }
+            int dataBeginRow = GetDataBeginRow(importType, config);
             using (FileStream fs1 = System.IO.File.OpenRead(filePath))
             {
                 IWorkbook hssfworkbook;
@@ -324,15 +332,7 @@ namespace CallaRa.Import.BLL
                     return "excel文件不存在";
                 }
                 ImportUtils.IsFileInUse(filePath);
-                int dataBeginRow = config == null ? 0 : config.DataBeginRow;
-                //商品关联、商品、订单商品转换关系和网店商品的表头在第二行（第一行为标题）
-                if (importType == (int)QqdImportMethod.ERP_Goods_Import ||
-                    importType == (int)QqdImportMethod.ERP_Relation_Import ||
-                    importType == (int)QqdImportMethod.ERP_ConverSetRelation_Import ||
-                    importType == (int)QqdImportMethod.OMS_EShopGoods_Import)
-                {
-                    dataBeginRow = 1;
-                }
+                int dataBeginRow = GetDataBeginRow(importType, config);
                 using (FileStream fs1 = System.IO.File.OpenRead(filePath))
                 {
                     IWorkbook hssfworkbook;

@@ -138,18 +138,13 @@ namespace CallaRa.Import.Utils
         {
             try
             {
-                using (var client = new WebClient())
+                string url = string.Format("http://{0}:{1}/{2}?isForce={3}", DefaultSetting.Host, port, method, isForce);
+                var result = JsonConvert.DeserializeObject<T>(PostJson(url, null, json));
+                if (result == null)
                 {
-                    client.Encoding = Encoding.UTF8;
-                    client.Headers[HttpRequestHeader.ContentType] = "application/json; charset=utf-8";
-                    string url = string.Format("http://{0}:{1}/{2}?isForce={3}", DefaultSetting.Host, port, method, isForce);
-                    var result = JsonConvert.DeserializeObject<T>(client.UploadString(url, json));
-                    if (result == null)
-                    {
-                        throw new Exception("服务没有返回数据");
-                    }
-                    return result;
+                    throw new Exception("服务没有返回数据");
                 }
+                return result;
             }
             catch (Exception ex)
             {
@@ -165,18 +160,29 @@ namespace CallaRa.Import.Utils
         {
             try
             {
-                using (var client = new WebClient())
-                {
-                    client.Encoding = Encoding.UTF8;
-                    client.Headers[HttpRequestHeader.ContentType] = "application/json; charset=utf-8";
-                    client.Headers[HttpRequestHeader.Cookie] = cookie ?? string.Empty;
-                    return client.UploadString(url, json);
-                }
+                return PostJson(url, cookie ?? string.Empty, json);
             }
             catch (Exception ex)
             {
                 LogUtils.WriteLog(ex, ex.ToString());
                 return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// 以UTF-8发送Json，cookie不为null时带上Cookie头；失败时抛出异常
+        /// </summary>
+        private static string PostJson(string url, string cookie, string json)
+        {
+            using (var client = new WebClient())
+            {
+                client.Encoding = Encoding.UTF8;
+                client.Headers[HttpRequestHeader.ContentType] = "application/json; charset=utf-8";
+                if (cookie != null)
+                {
+                    client.Headers[HttpRequestHeader.Cookie] = cookie;
+                }
+                return client.UploadString(url, json);
             }
         }
     }
