@@ -337,6 +337,7 @@ namespace CallaRa.Import.BLL
                     if (errorMsg.Length > 0)
                     {
                         errMsg.AppendFormat("{0}{1}", displayErrText, errorMsg.ToString());
+                        isPass = false;
                     }
                     // Writes into the last result row. For a continuation row, this overwrites the
                     // previous row's value. Converted values from CheckDataType take precedence

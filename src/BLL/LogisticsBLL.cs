@@ -53,8 +53,8 @@ namespace CallaRa.Import.BLL
         /// <returns></returns>
         public DataTable ConvertData(ImportParam param, TableCfg cfg, DataTable dt, ref string errMsg, ref List<ImportLigistModel> apiData)
         {
-            // Same contract as LogisticCostBLL.ConvertData. Here FilterData can return false, and
-            // then no batches are built.
+            // Same contract as LogisticCostBLL.ConvertData: when FilterData returns false, no batches
+            // are built.
             DataTable dtSource = new DataTable();
             if (dt != null)
             {

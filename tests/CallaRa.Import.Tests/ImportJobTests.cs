@@ -123,7 +123,7 @@ namespace CallaRa.Import.Tests
         }
 
         /// <summary>
-        /// 分批导入（同 ImportControl.RelationSendDataToCallaRa 与 DoRelationEnd）：两行相同，第二行被拒绝
+        /// 分批导入（同 ImportControl.RelationSendDataToCallaRa 与 DoRelationEnd）：同一行导入两次，第二次被拒绝
         /// </summary>
         [Theory]
         [InlineData(QqdImportMethod.ERP_Relation_Import)]
@@ -149,8 +149,7 @@ namespace CallaRa.Import.Tests
                 default: cfg = new EShopGoodsBLL().TableCfg(); headerRow = 1; break;
             }
             var headers = cfg.ColumnsData.Select(c => c.Source).ToArray();
-            var row = RowFor(cfg, Token());
-            param.Path = Sheets.Write(cfg.SheetName, headerRow, headers, row, row);
+            param.Path = Sheets.Write(cfg.SheetName, headerRow, headers, RowFor(cfg, Token()));
             var sheet = XlsHelper.ReadExcel(param.Path, cfg.SheetName, headerRow);
 
             string err = string.Empty;
@@ -176,16 +175,19 @@ namespace CallaRa.Import.Tests
             }
             Assert.Equal(string.Empty, err);
 
-            var result = new RelationResult { Orders = new List<RelationImportInfo>() };
-            int i = 0;
-            foreach (var item in list)
+            foreach (var expected in new[] { "导入成功", "导入失败：数据已存在" })
             {
-                item.SepIndex = i++;
-                var itemResult = ImportUtils.DoPost<RelationResult>(JsonConvert.SerializeObject(item), method, port, 0);
-                result.Orders.AddRange(itemResult.Orders ?? new List<RelationImportInfo>());
-                result.IsError |= itemResult.IsError;
+                var result = new RelationResult { Orders = new List<RelationImportInfo>() };
+                int i = 0;
+                foreach (var item in list)
+                {
+                    item.SepIndex = i++;
+                    var itemResult = ImportUtils.DoPost<RelationResult>(JsonConvert.SerializeObject(item), method, port, 0);
+                    result.Orders.AddRange(itemResult.Orders ?? new List<RelationImportInfo>());
+                    result.IsError |= itemResult.IsError;
+                }
+                Assert.Equal(new[] { expected }, Results(new RelationBLL().GetResultShow(cfg, sheet, result)));
             }
-            Assert.Equal(new[] { "导入成功", "导入失败：数据已存在" }, Results(new RelationBLL().GetResultShow(cfg, sheet, result)));
         }
 
         /// <summary>
