@@ -149,10 +149,10 @@ namespace CallaRa.Import.BLL
                 IRow row = sheet.GetRow(dataBeginRow);
                 //判断列里面是否存在“导入结果”这个字段
                 bool isexist = row.Cells.ToArray().Any(x => x.ToString() == "导入结果");
-                // Counts the non-empty header cells, so the result column follows them only if the
-                // headers are contiguous from column 0. Headers in A..F give 6, so results go in
+                // The result column follows the last non-empty header cell, whatever its type and
+                // even with empty columns before it. Headers in A..F give 6, so results go in
                 // column G.
-                columnCount = row.Cells.Where(x => !string.IsNullOrEmpty(x.StringCellValue)).Count();//获取列数
+                columnCount = row.Cells.Last(x => !string.IsNullOrEmpty(x.ToString())).ColumnIndex + 1;//获取列数
                 ICellStyle cellstyle_succ = hssfworkbook.CreateCellStyle();//正确的情况样式
                 cellstyle_succ.VerticalAlignment = VerticalAlignment.Center;
                 IFont font_default = hssfworkbook.CreateFont();
@@ -191,7 +191,7 @@ namespace CallaRa.Import.BLL
 
                 // Results are taken from dt in order, one per row actually written, not by i.
                 // Blank rows and rows already marked 导入成功 consume no result.
-                for (int i = sheet.FirstRowNum/*第一行*/; i + 1 + dataBeginRow <= sheet.LastRowNum; i++)//对所有数据行进行处理
+                for (int i = 0/*第一行*/; i + 1 + dataBeginRow <= sheet.LastRowNum; i++)//对所有数据行进行处理
                 {
                     IRow col = sheet.GetRow(i + 1 + dataBeginRow);
                     if (col == null || col.LastCellNum <= 0)
@@ -356,11 +356,11 @@ namespace CallaRa.Import.BLL
                     bool exist = false;
                     for (int i = 0; i < row.LastCellNum; i++)
                     {
-                        if (row.Cells[i] != null)
+                        if (row.GetCell(i) != null)
                         {
                             // Matches the first header cell that contains 导入结果, not only an exact
                             // match.
-                            if (row.Cells[i].ToString().Contains("导入结果"))
+                            if (row.GetCell(i).ToString().Contains("导入结果"))
                             {
                                 colIndex = i;
                                 exist = true;
@@ -373,7 +373,7 @@ namespace CallaRa.Import.BLL
                     {
                         // Starts at the header row itself, so the 导入结果 header is removed along
                         // with the results; the bound includes LastRowNum.
-                        for (int j = sheet.FirstRowNum + dataBeginRow; j <= sheet.LastRowNum; j++)
+                        for (int j = dataBeginRow; j <= sheet.LastRowNum; j++)
                         {
                             IRow row2 = sheet.GetRow(j);
                             if (row2 != null)

@@ -53,6 +53,7 @@ namespace CallaRa.Import.BLL
                 control = new ExportControl(postData);
                 control.ShowDialog();
                 control.Hide();
+                control.Dispose();
                 IsExecuting = false;
             });
 
@@ -64,7 +65,7 @@ namespace CallaRa.Import.BLL
         {
             // The timestamped name under Temp is used only when the model does not carry a path
             // yet.
-            string tempFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp", DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".csv");
+            string tempFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp", DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".xls");
             var result = new BatchExportResult();
 
             if (model == null)
@@ -97,7 +98,7 @@ namespace CallaRa.Import.BLL
                 result.SplitTempFilePath = model.SplitTempFilePath;
                 if (result.SplitTempFilePath?.Any() ?? false)
                 {
-                    result.SplitTempFilePath.ForEach(x => HttpUtility.UrlEncode(x));
+                    result.SplitTempFilePath = result.SplitTempFilePath.Select(x => HttpUtility.UrlEncode(x)).ToList();
                 }
             }
             catch(Exception ex)
@@ -107,13 +108,16 @@ namespace CallaRa.Import.BLL
 
                 MessageBox.Show("导出失败，请稍后重试！", "管家婆全渠道服务工具", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 LogUtils.WriteLog(ex);
+                // No progress or file list is reported for a failed page, and Export stops when it
+                // sees IsExecuting false.
+                return;
             }
 
             // This is the number of rows written so far, e.g. PageNo 3 with PageSize 500 gives
-            // 1500, or 1120 on the last page with 120 items. RowCount must be above zero for the
-            // percentage below.
+            // 1500, or 1120 on the last page with 120 items. With RowCount 0 the single page is
+            // the whole export, so it reports 100.
             var currCount = model.IsEnd ? (model.PageNo - 1) * model.PageSize + model.DetailData.ItemList.Count : model.PageNo * model.PageSize;
-            process = (int)Math.Floor((decimal)currCount / (decimal)model.RowCount * 100);
+            process = model.RowCount > 0 ? (int)Math.Floor((decimal)currCount / (decimal)model.RowCount * 100) : 100;
             // The list of split files is passed only with the last page; earlier updates get null.
             doUpdateValue(process, model.IsEnd ? model.SplitTempFilePath : null);
         }
@@ -139,7 +143,7 @@ namespace CallaRa.Import.BLL
         public void Export(string postData, Action<int, List<string>> doUpdateValue)
         {
             IsExecuting = true;
-            string tempFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp", DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".csv");
+            string tempFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp", DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".xls");
             BatchExportModel model = Deserialize(postData);
             BatchExportResult result = new BatchExportResult();
 
@@ -237,6 +241,10 @@ namespace CallaRa.Import.BLL
                 model.DetailData.ItemList = dataList;
 
                 HandleExport(model, doUpdateValue);
+                if (!IsExecuting)
+                {
+                    return;
+                }
                 // Pages repeat until the next page would start past RowCount, e.g. RowCount 1200
                 // with PageSize 500 runs pages 1, 2 and 3.
                 model.PageNo++;
@@ -409,16 +417,17 @@ namespace CallaRa.Import.BLL
 
             var isCreate = !File.Exists(model.TempFilePath);
 
-            // For example, RowCount 120000 / 49998 rounds up to 3 files. The first file keeps
-            // model.TempFilePath and the rest get new timestamped names. With RowCount 0 no file
-            // is recorded.
-            var splitNum = (int)Math.Ceiling(model.RowCount / (decimal)maxRowNum);
+            // Each file holds 50000 data rows below its title and header rows, as AppendFile and
+            // Next fill them. For example, RowCount 120000 / 50000 rounds up to 3 files. The first
+            // file keeps model.TempFilePath and the rest get new timestamped names that end in
+            // their index. With RowCount 0 no file is recorded.
+            var splitNum = (int)Math.Ceiling(model.RowCount / 50000m);
             var filePath = model.TempFilePath;
             for (var i = 0; i < splitNum; i++)
             {
                 if (i > 0)
                 {
-                    filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp", DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".csv");
+                    filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp", DateTime.Now.ToString("yyyyMMddHHmmssfff") + "_" + i + ".xls");
                 }
                 // isCreate comes from the first path only and is reused for every split file.
                 CreateHeader(isCreate, filePath, i, model.ReportName, model.DetailFields, model.DetailData.ItemList);
@@ -534,10 +543,10 @@ namespace CallaRa.Import.BLL
                     cellComment.Author = "system";
                     cell.CellComment = cellComment;
 
-                    length[j] = Encoding.GetEncoding(936).GetBytes(caption).Length;
-                    // NPOI widths are in 1/256 of a character. A 3-character Chinese caption is 6
-                    // bytes, so (6+1)*256*2 = 3584, or 14 characters.
-                    sheet.SetColumnWidth(j, (length[j] + 1) * maxColumnNum * 2);
+                    length[j] = Math.Max(length[j], Encoding.GetEncoding(936).GetBytes(caption).Length);
+                    // NPOI widths are in 1/256 of a character, at most 255 characters. A 3-character
+                    // Chinese caption is 6 bytes, so (6+1)*256*2 = 3584, or 14 characters.
+                    sheet.SetColumnWidth(j, Math.Min((length[j] + 1) * maxColumnNum * 2, 255 * 256));
 
                     j++;
                 }
@@ -665,7 +674,7 @@ namespace CallaRa.Import.BLL
                 }
                 if (model.SplitTempFilePath?.Any() ?? false)
                 {
-                    model.SplitTempFilePath.ForEach(x => HttpUtility.UrlDecode(x));
+                    model.SplitTempFilePath = model.SplitTempFilePath.Select(x => HttpUtility.UrlDecode(x)).ToList();
                 }
 
                 // Temp paths must resolve inside the application's Temp folder. Otherwise the bare

@@ -1,7 +1,9 @@
 using CallaRa.Import.BLL;
 using CallaRa.Import.Model.Enumeration;
 using CallaRa.Import.Utils;
+using NPOI.SS.UserModel;
 using System.Data;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -43,6 +45,47 @@ namespace CallaRa.Import.Tests
             var read = XlsHelper.ReadExcel(path, "导出数据", 1);
             Assert.Equal(new[] { "商品编号", "SKU编号" }, read.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal("G1", read.Rows[0]["商品编号"]);
+        }
+
+        /// <summary>
+        /// 表头上方没有标题行（第一行为空）：第一条数据行也得到结果
+        /// </summary>
+        [Fact]
+        public void ResultsStartAtTheFirstDataRowWithoutATitleRow()
+        {
+            var path = Sheets.Write("导出数据", 1, new[] { "商品编号", "SKU编号" }, new[] { "G1", "S1" }, new[] { "G2", "S2" });
+            IWorkbook workbook;
+            using (var fs = File.OpenRead(path))
+            {
+                workbook = WorkbookFactory.Create(fs);
+            }
+            workbook.GetSheetAt(0).RemoveRow(workbook.GetSheetAt(0).GetRow(0));
+            using (var fs = File.Create(path))
+            {
+                workbook.Write(fs);
+            }
+
+            Assert.Null(new BaseBLL().ExportResult(path, Results("导入成功", "导入失败：数据已存在"), (int)QqdImportMethod.ERP_Goods_Import));
+            Assert.Equal(new object[] { "导入成功", "导入失败：数据已存在" }, ResultColumn(path, "导出数据", 1));
+        }
+
+        /// <summary>
+        /// 表头中间有空列：结果列在最后一列之后，清除时只删除结果列
+        /// </summary>
+        [Fact]
+        public void AnEmptyHeaderColumnKeepsTheDataColumns()
+        {
+            var path = Sheets.Write("导出数据", 1, new[] { "商品编号", string.Empty, "SKU编号" }, new[] { "G1", string.Empty, "S1" });
+            var baseBLL = new BaseBLL();
+
+            Assert.Null(baseBLL.ExportResult(path, Results("导入成功"), (int)QqdImportMethod.ERP_Goods_Import));
+            Assert.Equal(new object[] { "导入成功" }, ResultColumn(path, "导出数据", 1));
+            Assert.Equal("S1", XlsHelper.ReadExcel(path, "导出数据", 1).Rows[0]["SKU编号"]);
+
+            Assert.Null(baseBLL.ClearImportResult(path, (int)QqdImportMethod.ERP_Goods_Import));
+            var read = XlsHelper.ReadExcel(path, "导出数据", 1);
+            Assert.Equal(new[] { "商品编号", "SKU编号" }, read.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal("S1", read.Rows[0]["SKU编号"]);
         }
 
         [Fact]

@@ -53,6 +53,7 @@ namespace CallaRa.Import.Tests
             new BatchExportBLL().Export(postData, (process, list) => files = list ?? files);
 
             var file = Assert.Single(files);
+            Assert.EndsWith(".xls", file);
             ISheet sheet;
             using (var fs = File.OpenRead(file))
             {
@@ -64,6 +65,29 @@ namespace CallaRa.Import.Tests
             Assert.Contains(rows, r => r.GetCell(1).StringCellValue == code && r.GetCell(2).StringCellValue == "成都市");
             Assert.Equal("1", rows[0].GetCell(0).StringCellValue);
             File.Delete(file);
+        }
+
+        /// <summary>
+        /// 一页写入失败（缺表格名称）：提示一次后导出停止，不报告进度与文件
+        /// </summary>
+        [Fact]
+        public void AFailedPageStopsTheExport()
+        {
+            var postData = JsonConvert.SerializeObject(new
+            {
+                getPageParam = new { queryParams = new Dictionary<string, object>() },
+                reportName = string.Empty,
+                rowCount = 1000,
+                detailFields = new[] { new { dataField = "eshopbillcode", caption = "网店订单编号" } },
+                cookie = "sid=1",
+                detailDataUrl = string.Format("http://127.0.0.1:{0}/PageData", port),
+                detailData = new { }
+            });
+            var bll = new BatchExportBLL();
+            int updates = 0;
+            Assert.Equal(1, Boxes.Answer(System.Windows.Forms.DialogResult.OK, () => bll.Export(postData, (process, list) => updates++)));
+            Assert.Equal(0, updates);
+            Assert.False(bll.IsExecuting);
         }
     }
 }
