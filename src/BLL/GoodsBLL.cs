@@ -478,7 +478,7 @@ namespace CallaRa.Import.BLL
             // missing.
             string savePath = Path.Combine(directoryPath, string.Format("{0}.xls", tplName));
 
-            using (FileStream fs = new FileStream(savePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            using (FileStream fs = new FileStream(savePath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 book.Write(fs);
             }
@@ -501,7 +501,7 @@ namespace CallaRa.Import.BLL
 
             ICellStyle headCellStyle = book.CreateCellStyle();
             IFont font = book.CreateFont();
-            font.Color = HSSFColor.White.Index;
+            font.Color = HSSFColor.Black.Index;
             headCellStyle.SetFont(font);
             headCellStyle.Alignment = HorizontalAlignment.Center;
             headCellStyle.VerticalAlignment = VerticalAlignment.Center;
@@ -537,7 +537,7 @@ namespace CallaRa.Import.BLL
 
             string savePath = Path.Combine(directoryPath, string.Format("{0}.xls", tplName));
 
-            using (FileStream fs = new FileStream(savePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            using (FileStream fs = new FileStream(savePath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 book.Write(fs);
             }

@@ -333,9 +333,9 @@ namespace CallaRa.Import.BLL
                             // seq is set only when the row has a template column. Otherwise it
                             // stays DBNull.
                             dtResult.Rows[dtResult.Rows.Count - 1]["seq"] = k;
-                            // Stores the parsed value when conversion produced one, else the raw
-                            // cell rather than the cleaned text.
-                            dtResult.Rows[dtResult.Rows.Count - 1][fieldName] = upObj != null ? upObj : drSource[fieldName];
+                            // Stores the parsed value when conversion produced one, else the cleaned
+                            // text that was checked; a cell that is empty once cleaned stays empty.
+                            dtResult.Rows[dtResult.Rows.Count - 1][fieldName] = upObj != null ? upObj : isDataOk ? DBNull.Value : (object)upValue;
                         }
                     }
                 }

@@ -476,7 +476,7 @@ namespace CallaRa.Import.BLL
                 Directory.CreateDirectory(directoryPath);
             }
             string excelpath = Path.Combine(directoryPath, string.Format("{0}.xls", tplName));
-            using (FileStream excelFs = new FileStream(excelpath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))//先保存文件，在去处理excel
+            using (FileStream excelFs = new FileStream(excelpath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))//先保存文件，在去处理excel
             {
                 workbook.Write(excelFs);//保存excel
             }
@@ -492,7 +492,7 @@ namespace CallaRa.Import.BLL
             IRow row = sheet.CreateRow(0);//第一行标题样式
             ICellStyle headerStyle = workbook.CreateCellStyle();//标题风格
             IFont headerFont = workbook.CreateFont();//标题风格
-            headerFont.Color = HSSFColor.White.Index;
+            headerFont.Color = HSSFColor.Black.Index;
             headerStyle.SetFont(headerFont);
             headerStyle.Alignment = HorizontalAlignment.Center;
             headerStyle.VerticalAlignment = VerticalAlignment.Center;
@@ -522,7 +522,7 @@ namespace CallaRa.Import.BLL
                 Directory.CreateDirectory(directoryPath);
             }
             string excelpath = Path.Combine(directoryPath, string.Format("{0}.xls", tplName));
-            using (FileStream excelFs = new FileStream(excelpath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))//先保存文件，在去处理excel
+            using (FileStream excelFs = new FileStream(excelpath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))//先保存文件，在去处理excel
             {
                 workbook.Write(excelFs);//保存excel
             }

@@ -68,7 +68,7 @@ namespace CallaRa.Import.BLL
             tplCfg.ColumnsData.Add(new ColumnCfg() { ColumnID = 7, MaxLength = 10, DataType = DataType.None, Source = "邮政编码", Regex = "[1-9]\\d{5}(?!\\d)", Target = "PostCode",Tip="为空将自动获取" });
             tplCfg.ColumnsData.Add(new ColumnCfg() { ColumnID = 8, MaxLength = 84, Source = "买家姓名", Target = "Receiver" });
             tplCfg.ColumnsData.Add(new ColumnCfg() { ColumnID = 9, MaxLength = 48, Source = "买家电话", Target = "Tel", AlternateSource = "MTel", Tip = "买家电话和手机不能同时为空" });
-            tplCfg.ColumnsData.Add(new ColumnCfg() { ColumnID = 10, MaxLength = 36, DataType = DataType.None, Regex = "^(13[0-9]|14[0-9]|15[0-9]|16[0-9]|17[0-9]|18[0-9]|19[0-9])\\d{8}|^(5|6|8|9)\\d{7}$", Source = "买家手机", Target = "MTel", AlternateSource = "Tel", Tip = "买家电话和手机不能同时为空" });
+            tplCfg.ColumnsData.Add(new ColumnCfg() { ColumnID = 10, MaxLength = 36, DataType = DataType.None, Regex = "^(13[0-9]|14[0-9]|15[0-9]|16[0-9]|17[0-9]|18[0-9]|19[0-9])\\d{8}$|^(5|6|8|9)\\d{7}$", Source = "买家手机", Target = "MTel", AlternateSource = "Tel", Tip = "买家电话和手机不能同时为空" });
             tplCfg.ColumnsData.Add(new ColumnCfg() { ColumnID = 11, MaxLength = 50, Source = "业务员", Target = "Ely", Tip = "业务员名称" });
             tplCfg.ColumnsData.Add(new ColumnCfg() { ColumnID = 12, MaxLength = 200, Source = "网店商品名称", Target = "EShopGoodsName",AlternateSource="MCCode",Tip="网店商品和商家编码至少填一个" });
             tplCfg.ColumnsData.Add(new ColumnCfg() { ColumnID = 13, MaxLength = maxColumnName, Source = "网店商品规格", Target = "EShopSKUName" });
@@ -166,7 +166,7 @@ namespace CallaRa.Import.BLL
                         AlternateSource = neededColumn.AlternateSource,
                         ColumnID = neededColumn.ColumnID,
                         DataType = neededColumn.DataType,
-                        IsAllowNegtive = neededColumn.IsAllowZero,
+                        IsAllowNegtive = neededColumn.IsAllowNegtive,
                         IsAllowZero = neededColumn.IsAllowZero,
                         IsRequired = neededColumn.IsRequired,
                         MaxLength = neededColumn.MaxLength,
@@ -231,7 +231,7 @@ namespace CallaRa.Import.BLL
         /// <param name="dt">导入源</param>
         public DataTable ConvertData(ImportParam param, TableCfg cfg, DataTable dt, ref string errMsg, ref List<ImportOrderModel> apiData)
         {
-            var dtSource = dt.Copy();
+            var dtSource = dt != null ? dt.Copy() : new DataTable();
             if (dt == null || dt.Rows.Count == 0)
             {
                 errMsg = "没有可导入的数据。";
@@ -921,7 +921,7 @@ namespace CallaRa.Import.BLL
                 Directory.CreateDirectory(directoryPath);
             }
             var path = Path.Combine(directoryPath, string.Format("{0}.xls", tplName));
-            using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 workbook.Write(fs);
             }
@@ -938,7 +938,7 @@ namespace CallaRa.Import.BLL
             var row = sheet.CreateRow(0);
             ICellStyle cellStyle = workbook.CreateCellStyle();
             IFont font = workbook.CreateFont();
-            font.Color = HSSFColor.White.Index;
+            font.Color = HSSFColor.Black.Index;
             cellStyle.SetFont(font);
             cellStyle.Alignment = HorizontalAlignment.Center;
             cellStyle.VerticalAlignment = VerticalAlignment.Center;
@@ -966,7 +966,7 @@ namespace CallaRa.Import.BLL
                 Directory.CreateDirectory(directoryPath);
             }
             var path = Path.Combine(directoryPath, string.Format("{0}.xls", tplName));
-            using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 workbook.Write(fs);
             }

@@ -226,12 +226,15 @@ namespace CallaRa.Import.BLL
                 DataRow dr = dtOld.Rows[rowIndex];
                 bool isSetupSetName = false;
 
-                // A row whose goods name is empty (other than the first) adds no result row and
-                // checks only the columns in listDetailCheck; its value is written into the most
-                // recent result row. Row 0 always adds a row, so that row always exists. The
-                // lookup by "EShopGoodsName" finds the renamed lowercase column because DataTable
-                // falls back to a case-insensitive name match. The sheet must therefore contain
-                // the goods name column.
+                // A row whose goods name is empty (other than the first) continues the goods above
+                // it: it takes that goods name and is then checked and sent as its own result row,
+                // so the server's Seq is the sheet row. The lookup by "EShopGoodsName" finds the
+                // renamed lowercase column because DataTable falls back to a case-insensitive name
+                // match. The sheet must therefore contain the goods name column.
+                if (rowIndex > 0 && dr["EShopGoodsName"] == DBNull.Value)
+                {
+                    dr["EShopGoodsName"] = dtOld.Rows[rowIndex - 1]["EShopGoodsName"];
+                }
                 if (rowIndex == 0 || dr["EShopGoodsName"] != DBNull.Value)
                 {
                     DataRow drResult = dtResult.NewRow();
@@ -428,7 +431,7 @@ namespace CallaRa.Import.BLL
                 Directory.CreateDirectory(directoryPath);
             }
             string tempFilePath = Path.Combine(directoryPath, string.Format("{0}.xls", tplName));
-            using (FileStream fs = new FileStream(tempFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            using (FileStream fs = new FileStream(tempFilePath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 wk.Write(fs);
             }
@@ -444,7 +447,7 @@ namespace CallaRa.Import.BLL
             IRow headerRow = sheet.CreateRow(0);
             ICellStyle cellSstyle = wk.CreateCellStyle();
             NPOI.SS.UserModel.IFont cellFontStyle = wk.CreateFont();
-            cellFontStyle.Color = NPOI.HSSF.Util.HSSFColor.White.Index;
+            cellFontStyle.Color = NPOI.HSSF.Util.HSSFColor.Black.Index;
             cellSstyle.SetFont(cellFontStyle);
             cellSstyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
             cellSstyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
@@ -470,7 +473,7 @@ namespace CallaRa.Import.BLL
                 Directory.CreateDirectory(directoryPath);
             }
             string tempFilePath = Path.Combine(directoryPath, string.Format("{0}.xls", tplName));
-            using (FileStream fs = new FileStream(tempFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            using (FileStream fs = new FileStream(tempFilePath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 wk.Write(fs);
             }

@@ -440,10 +440,9 @@ namespace CallaRa.Import.BLL
             {
                 Directory.CreateDirectory(directoryPath);
             }
-            // The file name is tplName plus ".xls". A file already at that path is written over in
-            // place.
+            // The file name is tplName plus ".xls". A file already at that path is replaced.
             string path = Path.Combine(directoryPath, string.Format("{0}.xls", tplName));
-            using (FileStream stream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 workbook.Write(stream);
             }
@@ -452,7 +451,7 @@ namespace CallaRa.Import.BLL
 
         /// <summary>
         /// Same layout as the list overload, but the header text is the dictionary values in
-        /// enumeration order (keys are not used) and the font is white.
+        /// enumeration order (keys are not used).
         /// </summary>
         public string CreateTplXls(string directoryPath, IDictionary<int, string> cfg, string tplName)
         {
@@ -461,7 +460,7 @@ namespace CallaRa.Import.BLL
             NPOI.SS.UserModel.IRow row = sheet.CreateRow(0);
             NPOI.SS.UserModel.ICellStyle cellStyle = workbook.CreateCellStyle();
             NPOI.SS.UserModel.IFont font = workbook.CreateFont();
-            font.Color = NPOI.HSSF.Util.HSSFColor.White.Index;
+            font.Color = NPOI.HSSF.Util.HSSFColor.Black.Index;
             cellStyle.SetFont(font);
             cellStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
             cellStyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
@@ -486,7 +485,7 @@ namespace CallaRa.Import.BLL
                 Directory.CreateDirectory(directoryPath);
             }
             string path = Path.Combine(directoryPath, string.Format("{0}.xls", tplName));
-            using (FileStream stream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 workbook.Write(stream);
             }

@@ -350,21 +350,20 @@ namespace CallaRa.Import.BLL
                 DataRow drRow = dtResource.Rows[i];
                 bool isSkuTail = false;//按照货号比对,过滤数据
                 // A row after the first with an empty suite code continues the previous suite as a
-                // detail row. "SuiteCode" finds the renamed "suitecode" column because DataTable
-                // falls back to a case-insensitive name match. The sheet must contain the 套餐编号
-                // column, otherwise this lookup throws.
+                // detail row and takes that suite's code and name from the row above. "SuiteCode"
+                // finds the renamed "suitecode" column because DataTable falls back to a
+                // case-insensitive name match. The sheet must contain the 套餐编号 column, otherwise
+                // this lookup throws.
                 if (i != 0 && drRow["SuiteCode"] == DBNull.Value)
                 {
                     isSkuTail = true;
+                    drRow["SuiteCode"] = dtResource.Rows[i - 1]["SuiteCode"];
+                    drRow["SuiteName"] = dtResource.Rows[i - 1]["SuiteName"];
                 }
                 #region 不是明细表或明细不需要检测的字段
-                // Only a suite's first row opens a new output row. Detail rows write into the most
-                // recent one.
-                if (!isSkuTail)
-                {
-                    DataRow newRow = dtResult.NewRow();
-                    dtResult.Rows.Add(newRow);
-                }
+                // Every sheet row opens its own output row, so the server's Seq is the sheet row.
+                DataRow newRow = dtResult.NewRow();
+                dtResult.Rows.Add(newRow);
                 #endregion
                 #region 必填 取值范围
                 DataRow dr = dtSource.Rows[i];
@@ -440,8 +439,7 @@ namespace CallaRa.Import.BLL
                                 sbErrMsg.AppendFormat("{0}{1}", errMsgPrefix, sbErrMsgCell.ToString());
                                 finalPass = false;
                             }
-                            // Writes into the newest output row. For a detail row, that is the row
-                            // opened by its suite's first line.
+                            // Writes into the output row this sheet row opened.
                             dtResult.Rows[dtResult.Rows.Count - 1][fieldName] = newval != null ? newval : drRow[fieldName];
                         }
                     }
@@ -559,8 +557,8 @@ namespace CallaRa.Import.BLL
                 Directory.CreateDirectory(directoryPath);
             }
             string tplFileName = Path.Combine(directoryPath, string.Format("{0}.xls", tplName));
-            // OpenOrCreate reuses an existing file of the same name instead of failing.
-            using (FileStream fs = new FileStream(tplFileName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            // FileMode.Create replaces an existing file of the same name instead of failing.
+            using (FileStream fs = new FileStream(tplFileName, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 hssfworkbook.Write(fs);
             }//写入Excel文件
@@ -576,14 +574,14 @@ namespace CallaRa.Import.BLL
         {
             #region Excel工作表
             // Same as the TplCfg overload, except that headers come from the dictionary values in
-            // its enumeration order and the keys are not used. Header text is white.
+            // its enumeration order and the keys are not used.
             HSSFWorkbook hssfworkbook = new HSSFWorkbook();
             NPOI.SS.UserModel.ISheet sheet = hssfworkbook.CreateSheet(sheetName);
             NPOI.SS.UserModel.IRow headerRow = sheet.CreateRow(0); //生成第一行单元格
 
             ICellStyle psd = hssfworkbook.CreateCellStyle();
             IFont newFont = hssfworkbook.CreateFont();
-            newFont.Color = HSSFColor.White.Index;
+            newFont.Color = HSSFColor.Black.Index;
             psd.SetFont(newFont);
             psd.Alignment = HorizontalAlignment.Center;
             psd.VerticalAlignment = VerticalAlignment.Center;
@@ -613,7 +611,7 @@ namespace CallaRa.Import.BLL
                 Directory.CreateDirectory(directoryPath);
             }
             string tplFileName = Path.Combine(directoryPath, string.Format("{0}.xls", tplName));
-            using (FileStream fs = new FileStream(tplFileName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            using (FileStream fs = new FileStream(tplFileName, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 hssfworkbook.Write(fs);
             }//写入Excel文件

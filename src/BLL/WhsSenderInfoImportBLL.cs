@@ -225,7 +225,7 @@ namespace CallaRa.Import.BLL
                                     object dptVal = drRow[dptAlterLower];
                                     if (dptVal == DBNull.Value || dptVal == null || string.IsNullOrEmpty(dptVal.ToString()))
                                     {
-                                        sbErrMsgCell.AppendFormat(newCols.Tip);
+                                        sbErrMsgCell.AppendFormat("{0};", newCols.Tip);
                                     }
                                 }
                                 else
