@@ -421,19 +421,21 @@ namespace CallaRa.Import
             var b = GetImportParam(param, ref errMsg);
             if (b == null || b.CustomCfg == null)
             {
-                return errMsg;
+                return string.IsNullOrEmpty(errMsg) ? "初始化模版失败" : errMsg;
             }
             string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp", "Bill");
             try
             {
                 var tplName = !string.IsNullOrEmpty(b.TplName) ? b.TplName : Guid.NewGuid().ToString().Replace("-", string.Empty).ToLower();
                 string temppath = orderBLL.CreateTplXls(fileName, b.CustomCfg, tplName);
-                SaveFileDialog sfd = new SaveFileDialog();
-                sfd.AddExtension = true;
-                sfd.Filter = "Excle files(*.xls)|*.xls";
-                if (sfd.ShowDialog(this) == DialogResult.OK)
+                using (SaveFileDialog sfd = new SaveFileDialog())
                 {
-                    File.Copy(temppath, sfd.FileName, true);
+                    sfd.AddExtension = true;
+                    sfd.Filter = "Excle files(*.xls)|*.xls";
+                    if (sfd.ShowDialog(this) == DialogResult.OK)
+                    {
+                        File.Copy(temppath, sfd.FileName, true);
+                    }
                 }
                 return string.Empty;
             }
@@ -1356,6 +1358,7 @@ namespace CallaRa.Import
             {
                 return;
             }
+            isImporting = true;
             cmd.ShowOpaqueLayer(this, 125, true);
             var tempTable = ((DataTable)GridImport.DataSource).Copy();
             tempTable.Columns.Add("TempIndex", typeof(int));
@@ -1403,41 +1406,52 @@ namespace CallaRa.Import
             {
                 return;
             }
-            if (this._bus != null)
+            try
             {
-                this.InitData();
-                return;
-            }
+                if (this._bus != null)
+                {
+                    this.InitData();
+                    return;
+                }
 
-            switch (importType)
+                switch (importType)
+                {
+                    case 1:
+                        LoadAndImport();
+                        break;
+                    case 2:
+                        LogistLoadAndImport();
+                        break;
+                    case 3:
+                        RelationLoadAndImport();
+                        break;
+                    case 4:
+                        GoodsLoadAndImport();
+                        break;
+                    case 5:
+                        SuiteLoadAndImport();
+                        break;
+                    case 6:
+                        LogisticCostLoadAndImport();
+                        break;
+                    case 7:
+                        StoreLoadAndImport();
+                        break;
+                    case 8:
+                        StoreRelationLoadAndImport();
+                        break;
+                    case 10:
+                        EShopGoodsLoadAndImport();
+                        break;
+                }
+            }
+            catch (Exception ex)
             {
-                case 1:
-                    LoadAndImport();
-                    break;
-                case 2:
-                    LogistLoadAndImport();
-                    break;
-                case 3:
-                    RelationLoadAndImport();
-                    break;
-                case 4:
-                    GoodsLoadAndImport();
-                    break;
-                case 5:
-                    SuiteLoadAndImport();
-                    break;
-                case 6:
-                    LogisticCostLoadAndImport();
-                    break;
-                case 7:
-                    StoreLoadAndImport();
-                    break;
-                case 8:
-                    StoreRelationLoadAndImport();
-                    break;
-                case 10:
-                    EShopGoodsLoadAndImport();
-                    break;
+                //重新加载失败：恢复界面，允许关闭
+                LogUtils.WriteLog(ex, ex.ToString());
+                cmd.HideOpaqueLayer();
+                isImporting = false;
+                MessageBox.Show(ex.Message, "管家婆全渠道服务工具", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
 
         }

@@ -27,5 +27,17 @@ namespace CallaRa.Import.Tests
                 Assert.Equal(caption, method.ToString());
             }
         }
+
+        /// <summary>
+        /// 按显示文本排序取得的列表不改变默认（声明）顺序
+        /// </summary>
+        [Fact]
+        public void ASortedListLeavesTheDefaultOrder()
+        {
+            var declared = EnumDescription.GetAllFields(typeof(ApiName)).Select(x => x.FieldName).ToArray();
+            var byText = EnumDescription.GetAllFields(typeof(ApiName), SortType.DisplayText).Select(x => x.EnumDisplayText).ToArray();
+            Assert.Equal(byText.OrderBy(x => x, StringComparer.CurrentCulture), byText);
+            Assert.Equal(declared, EnumDescription.GetAllFields(typeof(ApiName)).Select(x => x.FieldName));
+        }
     }
 }

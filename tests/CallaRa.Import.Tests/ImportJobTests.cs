@@ -10,6 +10,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 
 namespace CallaRa.Import.Tests
@@ -101,6 +103,70 @@ namespace CallaRa.Import.Tests
             Assert.Equal(2, forced.Rows[0]["TempIndex"]);
 
             Assert.Equal(new[] { "导入失败：订单已存在" }, Results(PostOrders(param, cfg, retry, true)));
+        }
+
+        /// <summary>
+        /// 强制导入发送期间关闭窗口被拒绝，发送结束后结果显示在窗口中（同 BtnForce_Click 与 ImportControl_FormClosing）
+        /// </summary>
+        [Fact]
+        public void ClosingIsRefusedWhileAForcedImportPosts()
+        {
+            var path = Sheets.Write("订单字段明细", 0, OrderBLLTests.Headers, OrderBLLTests.Order("F" + Token(), string.Empty, "1"));
+            var param = Param(path);
+            var cfg = new OrderBLL().GetTplCfg(param);
+            var shown = PostOrders(param, cfg, XlsHelper.ReadExcel(path, cfg.SheetName, 0), false);
+            using (var control = new ImportControl())
+            {
+                var handle = control.Handle;
+                Set(control, "currentParam", param);
+                Set(control, "currentTpl", cfg);
+                var grid = (DataGridView)Get(control, "GridImport");
+                grid.DataSource = shown;
+                var closing = new FormClosingEventArgs(CloseReason.UserClosing, false);
+                Boxes.Answer(DialogResult.Yes, () =>
+                {
+                    Click(control, "BtnForce_Click", EventArgs.Empty);
+                    Click(control, "ImportControl_FormClosing", closing);
+                    var deadline = DateTime.Now.AddSeconds(10);
+                    while (((DataTable)grid.DataSource).Rows[0]["导入结果"].ToString() != "导入成功" && DateTime.Now < deadline)
+                    {
+                        Application.DoEvents();
+                    }
+                });
+
+                Assert.True(closing.Cancel);
+                Assert.Equal("导入成功", ((DataTable)grid.DataSource).Rows[0]["导入结果"]);
+                Assert.False((bool)Get(control, "isImporting"));
+            }
+        }
+
+        /// <summary>
+        /// 刷新并重新导入时文件已不匹配模版：提示错误，窗口可以关闭（同 BtnFresh_Click）
+        /// </summary>
+        [Fact]
+        public void ARefreshThatFailsLeavesTheFormClosable()
+        {
+            using (var control = new ImportControl())
+            {
+                Set(control, "currentParam", Param(Sheets.Write("订单字段明细", 0, new[] { "其他" }, new[] { "x" })));
+                Assert.Equal(2, Boxes.Answer(DialogResult.Yes, () => Click(control, "BtnFresh_Click", EventArgs.Empty)));
+                Assert.False((bool)Get(control, "isImporting"));
+            }
+        }
+
+        private static object Get(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        private static void Set(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+
+        private static void Click(object target, string handler, EventArgs e)
+        {
+            target.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { null, e });
         }
 
         [Fact]

@@ -268,7 +268,7 @@ namespace CallaRa.Import.Model.Enumeration
         {
             foreach (var item in GetAllFields(enumType))
             {
-                if (item.EnumDisplayText.Trim() == enumDisplayText.Trim())
+                if (item.EnumDisplayText?.Trim() == enumDisplayText.Trim())
                 {
                     return item;
                 }
@@ -404,9 +404,9 @@ namespace CallaRa.Import.Model.Enumeration
                     }
                 }
             }
-            // Sorting swaps entries in the cached array itself. After any sorted call,
-            // SortType.Default returns the order that call left, not declaration order.
-            descriptions = (EnumDescription[])cachedEnum[enumType.FullName];
+            // Each call sorts its own copy, so the cached array keeps declaration order for
+            // SortType.Default and concurrent calls do not share one array.
+            descriptions = (EnumDescription[])((EnumDescription[])cachedEnum[enumType.FullName]).Clone();
             if (descriptions.Length == 0) { return new EnumDescription[0]; }
             for (int i = 0; i < descriptions.Length; i++)
             {
