@@ -151,8 +151,8 @@ namespace CallaRa.Import.BLL
                 bool isexist = row.Cells.ToArray().Any(x => x.ToString() == "导入结果");
                 // The result column follows the last non-empty header cell, whatever its type and
                 // even with empty columns before it. Headers in A..F give 6, so results go in
-                // column G.
-                columnCount = row.Cells.Last(x => !string.IsNullOrEmpty(x.ToString())).ColumnIndex + 1;//获取列数
+                // column G; a header row with no text gives column A.
+                columnCount = (row.Cells.LastOrDefault(x => !string.IsNullOrEmpty(x.ToString()))?.ColumnIndex ?? -1) + 1;//获取列数
                 ICellStyle cellstyle_succ = hssfworkbook.CreateCellStyle();//正确的情况样式
                 cellstyle_succ.VerticalAlignment = VerticalAlignment.Center;
                 IFont font_default = hssfworkbook.CreateFont();

@@ -117,6 +117,7 @@ namespace CallaRa.Import.Tests
             var shown = PostOrders(param, cfg, XlsHelper.ReadExcel(path, cfg.SheetName, 0), false);
             using (var control = new ImportControl())
             {
+                // 发送线程结束时用 BeginInvoke 回到窗口，窗口句柄须已创建
                 var handle = control.Handle;
                 Set(control, "currentParam", param);
                 Set(control, "currentTpl", cfg);
