@@ -114,8 +114,8 @@ namespace CallaRa.Import.BLL
             }
 
             // This is the number of rows written so far, e.g. PageNo 3 with PageSize 500 gives
-            // 1500, or 1120 on the last page with 120 items. With RowCount 0 the single page is
-            // the whole export, so it reports 100.
+            // 1500, or 1120 on the last page with 120 items. RowCount 0 creates no file, so its page
+            // has already failed above; the check only keeps the percentage from dividing by zero.
             var currCount = model.IsEnd ? (model.PageNo - 1) * model.PageSize + model.DetailData.ItemList.Count : model.PageNo * model.PageSize;
             process = model.RowCount > 0 ? (int)Math.Floor((decimal)currCount / (decimal)model.RowCount * 100) : 100;
             // The list of split files is passed only with the last page; earlier updates get null.
