@@ -32,7 +32,7 @@ namespace CallaRa.Import
         /// <summary>
         /// 导入类型
         /// </summary>
-        private int importType = 1;
+        private QqdImportMethod importType = QqdImportMethod.ERP_Order_Import;
 
         /// <summary>
         /// 订单逻辑业务
@@ -524,7 +524,7 @@ namespace CallaRa.Import
             {
                 return string.Empty;
             }
-            importType = 10;
+            importType = QqdImportMethod.OMS_EShopGoods_Import;
             currentParam = p;
             EShopGoodsLoadAndImport();
             ShowForm(false);
@@ -626,7 +626,7 @@ namespace CallaRa.Import
             {
                 return string.Empty;
             }
-            importType = 8;
+            importType = QqdImportMethod.ERP_ConverSetRelation_Import;
             currentParam = p;
             StoreRelationLoadAndImport();
             ShowForm(false);
@@ -735,7 +735,7 @@ namespace CallaRa.Import
             {
                 return string.Empty;
             }
-            importType = 2;
+            importType = QqdImportMethod.ERP_Logistics_Import;
             currentParam = p;
             LogistLoadAndImport();
             ShowForm(false);
@@ -1416,31 +1416,31 @@ namespace CallaRa.Import
 
                 switch (importType)
                 {
-                    case 1:
+                    case QqdImportMethod.ERP_Order_Import:
                         LoadAndImport();
                         break;
-                    case 2:
+                    case QqdImportMethod.ERP_Logistics_Import:
                         LogistLoadAndImport();
                         break;
-                    case 3:
+                    case QqdImportMethod.ERP_Relation_Import:
                         RelationLoadAndImport();
                         break;
-                    case 4:
+                    case QqdImportMethod.ERP_Goods_Import:
                         GoodsLoadAndImport();
                         break;
-                    case 5:
+                    case QqdImportMethod.ERP_Suite_Import:
                         SuiteLoadAndImport();
                         break;
-                    case 6:
+                    case QqdImportMethod.ERP_LogisticCost_Import:
                         LogisticCostLoadAndImport();
                         break;
-                    case 7:
+                    case QqdImportMethod.ERP_Store_Import:
                         StoreLoadAndImport();
                         break;
-                    case 8:
+                    case QqdImportMethod.ERP_ConverSetRelation_Import:
                         StoreRelationLoadAndImport();
                         break;
-                    case 10:
+                    case QqdImportMethod.OMS_EShopGoods_Import:
                         EShopGoodsLoadAndImport();
                         break;
                 }
@@ -1668,7 +1668,7 @@ namespace CallaRa.Import
             {
                 return string.Empty;
             }
-            importType = 3;
+            importType = QqdImportMethod.ERP_Relation_Import;
             currentParam = p;
             RelationLoadAndImport();
             ShowForm(false);
@@ -1819,7 +1819,7 @@ namespace CallaRa.Import
             {
                 return string.Empty;
             }
-            importType = 4;
+            importType = QqdImportMethod.ERP_Goods_Import;
             currentParam = p;
             GoodsLoadAndImport();
             ShowForm(false);
@@ -1931,7 +1931,7 @@ namespace CallaRa.Import
             {
                 return string.Empty;
             }
-            importType = 5;
+            importType = QqdImportMethod.ERP_Suite_Import;
             currentParam = p;
             SuiteLoadAndImport();
             ShowForm(false);
@@ -2041,7 +2041,7 @@ namespace CallaRa.Import
             {
                 return string.Empty;
             }
-            importType = 6;
+            importType = QqdImportMethod.ERP_LogisticCost_Import;
             currentParam = p;
             LogisticCostLoadAndImport();
             ShowForm(false);
@@ -2237,7 +2237,7 @@ namespace CallaRa.Import
             {
                 return string.Empty;
             }
-            importType = 7;
+            importType = QqdImportMethod.ERP_Store_Import;
             currentParam = p;
             StoreLoadAndImport();
             ShowForm(false);

@@ -93,13 +93,13 @@ namespace CallaRa.Import.BLL
         /// <summary>
         /// 导入读取的表头所在行
         /// </summary>
-        private int GetDataBeginRow(int importType, TableCfg config)
+        private int GetDataBeginRow(QqdImportMethod importType, TableCfg config)
         {
             //商品关联、商品、订单商品转换关系和网店商品的表头在第二行（第一行为标题）
-            if (importType == (int)QqdImportMethod.ERP_Goods_Import ||
-                importType == (int)QqdImportMethod.ERP_Relation_Import ||
-                importType == (int)QqdImportMethod.ERP_ConverSetRelation_Import ||
-                importType == (int)QqdImportMethod.OMS_EShopGoods_Import)
+            if (importType == QqdImportMethod.ERP_Goods_Import ||
+                importType == QqdImportMethod.ERP_Relation_Import ||
+                importType == QqdImportMethod.ERP_ConverSetRelation_Import ||
+                importType == QqdImportMethod.OMS_EShopGoods_Import)
             {
                 // These import types always keep their header at row index 1, where the import
                 // reads it, overriding config.DataBeginRow.
@@ -112,7 +112,7 @@ namespace CallaRa.Import.BLL
         /// 导出结果到Excel
         /// </summary>
         /// <returns></returns>
-        public string ExportResult(string filePath, DataTable dt, int importType, TableCfg config = null)
+        public string ExportResult(string filePath, DataTable dt, QqdImportMethod importType, TableCfg config = null)
         {
             // Returns null on success, otherwise a message for the user.
             if (!File.Exists(filePath))
@@ -264,10 +264,10 @@ namespace CallaRa.Import.BLL
         /// </summary>
         /// <param name="importType"></param>
         /// <returns></returns>
-        private string GetSheetName(int importType)
+        private string GetSheetName(QqdImportMethod importType)
         {
             string sheetName = string.Empty;
-            switch ((QqdImportMethod)importType)
+            switch (importType)
             {
                 case QqdImportMethod.ERP_Order_Import:
                     {
@@ -321,7 +321,7 @@ namespace CallaRa.Import.BLL
         /// <param name="filePath"></param>
         /// <param name="importType"></param>
         /// <returns></returns>
-        public string ClearImportResult(string filePath, int importType, TableCfg config = null)
+        public string ClearImportResult(string filePath, QqdImportMethod importType, TableCfg config = null)
         {
             // Returns null when done or when there is no result column; any exception is logged
             // and its message returned.

@@ -38,10 +38,10 @@ namespace CallaRa.Import.Tests
             var path = Sheets.Write("导出数据", 1, new[] { "商品编号", "SKU编号" }, new[] { "G1", "S1" }, new[] { "G2", "S2" });
             var baseBLL = new BaseBLL();
 
-            Assert.Null(baseBLL.ExportResult(path, Results("导入成功", "导入失败：数据已存在"), (int)QqdImportMethod.ERP_Goods_Import));
+            Assert.Null(baseBLL.ExportResult(path, Results("导入成功", "导入失败：数据已存在"), QqdImportMethod.ERP_Goods_Import));
             Assert.Equal(new object[] { "导入成功", "导入失败：数据已存在" }, ResultColumn(path, "导出数据", 1));
 
-            Assert.Null(baseBLL.ClearImportResult(path, (int)QqdImportMethod.ERP_Goods_Import));
+            Assert.Null(baseBLL.ClearImportResult(path, QqdImportMethod.ERP_Goods_Import));
             var read = XlsHelper.ReadExcel(path, "导出数据", 1);
             Assert.Equal(new[] { "商品编号", "SKU编号" }, read.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal("G1", read.Rows[0]["商品编号"]);
@@ -65,7 +65,7 @@ namespace CallaRa.Import.Tests
                 workbook.Write(fs);
             }
 
-            Assert.Null(new BaseBLL().ExportResult(path, Results("导入成功", "导入失败：数据已存在"), (int)QqdImportMethod.ERP_Goods_Import));
+            Assert.Null(new BaseBLL().ExportResult(path, Results("导入成功", "导入失败：数据已存在"), QqdImportMethod.ERP_Goods_Import));
             Assert.Equal(new object[] { "导入成功", "导入失败：数据已存在" }, ResultColumn(path, "导出数据", 1));
         }
 
@@ -78,11 +78,11 @@ namespace CallaRa.Import.Tests
             var path = Sheets.Write("导出数据", 1, new[] { "商品编号", string.Empty, "SKU编号" }, new[] { "G1", string.Empty, "S1" });
             var baseBLL = new BaseBLL();
 
-            Assert.Null(baseBLL.ExportResult(path, Results("导入成功"), (int)QqdImportMethod.ERP_Goods_Import));
+            Assert.Null(baseBLL.ExportResult(path, Results("导入成功"), QqdImportMethod.ERP_Goods_Import));
             Assert.Equal(new object[] { "导入成功" }, ResultColumn(path, "导出数据", 1));
             Assert.Equal("S1", XlsHelper.ReadExcel(path, "导出数据", 1).Rows[0]["SKU编号"]);
 
-            Assert.Null(baseBLL.ClearImportResult(path, (int)QqdImportMethod.ERP_Goods_Import));
+            Assert.Null(baseBLL.ClearImportResult(path, QqdImportMethod.ERP_Goods_Import));
             var read = XlsHelper.ReadExcel(path, "导出数据", 1);
             Assert.Equal(new[] { "商品编号", "SKU编号" }, read.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal("S1", read.Rows[0]["SKU编号"]);
@@ -94,9 +94,9 @@ namespace CallaRa.Import.Tests
             var path = Sheets.Write("门店导入明细", 0, new[] { "门店名称", "往来单位名称" }, new[] { "s1", "b1" }, new[] { "s2", "b2" });
             var baseBLL = new BaseBLL();
 
-            Assert.Null(baseBLL.ExportResult(path, Results("导入失败：数据已存在", "导入成功"), (int)QqdImportMethod.ERP_Store_Import));
+            Assert.Null(baseBLL.ExportResult(path, Results("导入失败：数据已存在", "导入成功"), QqdImportMethod.ERP_Store_Import));
             Assert.Equal(new object[] { "导入失败：数据已存在", "导入成功" }, ResultColumn(path, "门店导入明细", 0));
-            Assert.Null(baseBLL.ClearImportResult(path, (int)QqdImportMethod.ERP_Store_Import));
+            Assert.Null(baseBLL.ClearImportResult(path, QqdImportMethod.ERP_Store_Import));
             Assert.False(XlsHelper.ReadExcel(path, "门店导入明细", 0).Columns.Contains("导入结果"));
         }
 
@@ -109,9 +109,9 @@ namespace CallaRa.Import.Tests
             var path = Sheets.Write("订单字段明细", 0, OrderBLLTests.Headers,
                 OrderBLLTests.Order("B001", "四川省", "2"), OrderBLLTests.Item("商品B", "1", "10"), OrderBLLTests.Order("B002", string.Empty, "1"));
             var baseBLL = new BaseBLL();
-            Assert.Null(baseBLL.ExportResult(path, Results("导入成功", "导入成功", "导入失败：地址信息异常"), (int)QqdImportMethod.ERP_Order_Import));
+            Assert.Null(baseBLL.ExportResult(path, Results("导入成功", "导入成功", "导入失败：地址信息异常"), QqdImportMethod.ERP_Order_Import));
 
-            Assert.Null(baseBLL.ExportResult(path, Results("导入成功"), (int)QqdImportMethod.ERP_Order_Import));
+            Assert.Null(baseBLL.ExportResult(path, Results("导入成功"), QqdImportMethod.ERP_Order_Import));
             Assert.Equal(new object[] { "导入成功", "导入成功", "导入成功" }, ResultColumn(path, "订单字段明细", 0));
         }
     }

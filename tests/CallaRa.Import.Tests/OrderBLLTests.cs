@@ -1,6 +1,7 @@
 using CallaRa.Import.BLL;
 using CallaRa.Import.Model;
 using CallaRa.Import.Model.Bill;
+using CallaRa.Import.Model.Enumeration;
 using CallaRa.Import.Utils;
 using System;
 using System.Collections.Generic;
@@ -116,12 +117,12 @@ namespace CallaRa.Import.Tests
             results.Rows.Add("导入失败：订单已存在");
             var baseBLL = new BaseBLL();
 
-            Assert.Null(baseBLL.ExportResult(path, results, 1));
+            Assert.Null(baseBLL.ExportResult(path, results, QqdImportMethod.ERP_Order_Import));
             var read = XlsHelper.ReadExcel(path, "订单字段明细", 0);
             Assert.Equal("导入结果", read.Columns[read.Columns.Count - 1].ColumnName);
             Assert.Equal(new object[] { "导入成功", "导入失败：订单已存在" }, read.Rows.Cast<DataRow>().Select(r => r["导入结果"]));
 
-            Assert.Null(baseBLL.ClearImportResult(path, 1));
+            Assert.Null(baseBLL.ClearImportResult(path, QqdImportMethod.ERP_Order_Import));
             read = XlsHelper.ReadExcel(path, "订单字段明细", 0);
             Assert.False(read.Columns.Contains("导入结果"));
             Assert.Equal(Headers, read.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
