@@ -173,8 +173,7 @@ namespace CallaRa.Import
         /// <param name="enumValue"></param>
         public ImportControl(ApiName enumValue) : this()
         {
-            var bus = BusinessManager.CreateInstance<IBusiness>(enumValue);
-            _bus = bus;
+            _bus = BusinessManager.CreateInstance<IBusiness>(enumValue);
             if (_bus == null)
             {
                 throw new Exception("方法未实现");
@@ -206,8 +205,7 @@ namespace CallaRa.Import
             {
                 GridImport.DataSource = null;
             }
-            DataTable dt = new DataTable();
-            dt = XlsHelper.ReadExcel(_bus.ApiParam.Path, _bus.TableCfg.SheetName, _bus.TableCfg.DataBeginRow);
+            DataTable dt = XlsHelper.ReadExcel(_bus.ApiParam.Path, _bus.TableCfg.SheetName, _bus.TableCfg.DataBeginRow);
             if (dt.Columns.Count <= 0)
             {
                 throw new Exception("选择的数据文件与模版不匹配");
@@ -303,8 +301,8 @@ namespace CallaRa.Import
         /// </summary>
         /// <param name="list"></param>
         /// <param name="xlsData"></param>
-        /// <param name="isFore"></param>
-        private void SendData(List<ImportResult> list, DataTable xlsData, bool isFore = false)
+        /// <param name="isForce"></param>
+        private void SendData(List<ImportResult> list, DataTable xlsData, bool isForce = false)
         {
             var qqdApiName = ConvertMethod(_bus.ApiName);
             if (list?.Any() != true)
@@ -327,7 +325,7 @@ namespace CallaRa.Import
                 foreach (var result in list)
                 {
                     ResultBase itemResult = ImportUtils.DoPost<ResultBase>(JsonConvert.SerializeObject(result), qqdApiName, _bus.ApiParam.Port,
-                                                                           isFore ? 1 : 0);
+                                                                           isForce ? 1 : 0);
                     BeginInvoke(new Action(() => RefreshData(itemResult, _bus.TableCfg, xlsData)));
                     childList.Add(itemResult.IsError);
                 }
@@ -558,11 +556,10 @@ namespace CallaRa.Import
             {
                 GridImport.DataSource = null;
             }
-            DataTable dt = new DataTable();
             this.currentTpl = eshopGoodsBLL.TableCfg();
             //判断文件是否使用 2019/04/01针对Excel损坏的问题
             ImportUtils.IsFileInUse(this.currentParam.Path);
-            dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 1);
+            DataTable dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 1);
             if (dt.Columns.Count <= 0)
             {
                 throw new Exception("选择的数据文件与模版不匹配");
@@ -621,7 +618,7 @@ namespace CallaRa.Import
         /// <returns></returns>
         public string StoreRalationImportProfile(string param)
         {
-            ImportParam p = GetStoreRelationImportParam(param); ;
+            ImportParam p = GetStoreRelationImportParam(param);
             if (p == null)
             {
                 return string.Empty;
@@ -667,11 +664,10 @@ namespace CallaRa.Import
             {
                 GridImport.DataSource = null;
             }
-            DataTable dt = new DataTable();
             this.currentTpl = storeRelationBLL.TableCfg();
             //判断文件是否使用 2019/04/01针对Excel损坏的问题
             ImportUtils.IsFileInUse(this.currentParam.Path);
-            dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 1);
+            DataTable dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 1);
             if (dt.Columns.Count <= 0)
             {
                 throw new Exception("选择的数据文件与模版不匹配");
@@ -923,7 +919,7 @@ namespace CallaRa.Import
                 isImporting = false;
                 return;
             }
-            LogticsSendDataToCallaRa(list, QqdImportMethod.ERP_Logistics_Import);
+            LogisticsSendDataToCallaRa(list, QqdImportMethod.ERP_Logistics_Import);
         }
 
         /// <summary>
@@ -936,12 +932,10 @@ namespace CallaRa.Import
                 GridImport.DataSource = null;
             }
 
-            DataTable dt = new DataTable();
-
             currentTpl = orderBLL.GetTplCfg(currentParam);
             //判断文件是否使用 2019/04/01针对Excel损坏的问题
             ImportUtils.IsFileInUse(this.currentParam.Path);
-            dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 0);
+            DataTable dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 0);
             if (dt.Columns.Count <= 0)
             {
                 throw new Exception("选择的数据文件与模版不匹配");
@@ -1006,11 +1000,10 @@ namespace CallaRa.Import
                 GridImport.DataSource = null;
             }
 
-            DataTable dt = new DataTable();
             this.currentTpl = this.logisticsBLL.GetTplCfg(this.currentParam);
             //判断文件是否使用 2019/04/01针对Excel损坏的问题
             ImportUtils.IsFileInUse(this.currentParam.Path);
-            dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 0);
+            DataTable dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 0);
             if (dt.Columns.Count <= 0)
             {
                 throw new Exception("选择的数据文件与模版不匹配");
@@ -1128,7 +1121,7 @@ namespace CallaRa.Import
         /// 物流-批量发送到接口
         /// </summary>
         /// <param name="list"></param>
-        private void LogticsSendDataToCallaRa(List<ImportLigistModel> list, QqdImportMethod method)
+        private void LogisticsSendDataToCallaRa(List<ImportLigistModel> list, QqdImportMethod method)
         {
             BillResult result = new BillResult
             {
@@ -1708,10 +1701,9 @@ namespace CallaRa.Import
                 GridImport.DataSource = null;
             }
 
-            DataTable dt = new DataTable();
             this.currentTpl = this.relationBLL.GetTplCfg(this.currentParam);
             ImportUtils.IsFileInUse(this.currentParam.Path);
-            dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 1);
+            DataTable dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 1);
             if (dt.Columns.Count <= 0)
             {
                 throw new Exception("选择的数据文件与模版不匹配");
@@ -1781,7 +1773,7 @@ namespace CallaRa.Import
                 int i = 0;
                 foreach (var item in list)
                 {
-                    ((BaseImportModel)item).SepIndex = i;
+                    item.SepIndex = i;
                     var itemResult = ImportUtils.DoPost<RelationResult>(JsonConvert.SerializeObject(item), method, currentParam.Port, 0);
                     if (itemResult.Orders != null && itemResult.Orders.Count > 0)
                     {
@@ -1862,10 +1854,9 @@ namespace CallaRa.Import
                 GridImport.DataSource = null;
             }
 
-            DataTable dt = new DataTable();
             this.currentTpl = this.goodsBLL.GetTplCfg(this.currentParam);
             ImportUtils.IsFileInUse(this.currentParam.Path);
-            dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 1);
+            DataTable dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 1);
             if (dt.Columns.Count <= 0)
             {
                 throw new Exception("选择的数据文件与模版不匹配");
@@ -1974,10 +1965,9 @@ namespace CallaRa.Import
                 GridImport.DataSource = null;
             }
 
-            DataTable dt = new DataTable();
             this.currentTpl = this.suiteBLL.GetTplCfg(this.currentParam);
             ImportUtils.IsFileInUse(this.currentParam.Path);
-            dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 0);
+            DataTable dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 0);
             if (dt.Columns.Count <= 0)
             {
                 throw new Exception("选择的数据文件与模版不匹配");
@@ -2081,11 +2071,10 @@ namespace CallaRa.Import
                 GridImport.DataSource = null;
             }
 
-            DataTable dt = new DataTable();
             this.currentTpl = this.logisticCostBLL.GetTplCfg(this.currentParam);
             //判断文件是否使用 2019/04/01针对Excel损坏的问题
             ImportUtils.IsFileInUse(this.currentParam.Path);
-            dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 0);
+            DataTable dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 0);
             if (dt.Columns.Count <= 0)
             {
                 throw new Exception("选择的数据文件与模版不匹配");
@@ -2148,11 +2137,10 @@ namespace CallaRa.Import
                 GridImport.DataSource = null;
             }
 
-            DataTable dt = new DataTable();
             this.currentTpl = this.storeBLL.GetTplCfg(this.currentParam);
             //判断文件是否使用 2019/04/01针对Excel损坏的问题
             ImportUtils.IsFileInUse(this.currentParam.Path);
-            dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 0);
+            DataTable dt = XlsHelper.ReadExcel(this.currentParam.Path, this.currentTpl.SheetName, 0);
             if (dt.Columns.Count <= 0)
             {
                 throw new Exception("选择的数据文件与模版不匹配");

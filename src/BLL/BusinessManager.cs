@@ -32,11 +32,7 @@ namespace CallaRa.Import.BLL
             {
                 // Implementations are registered under the enum member's name, e.g. ApiName.X is
                 // looked up as "X".
-                var obj = ObjectFactory.GetNamedInstance<T>(importMethod.ToString());
-
-                Type type = obj.GetType();
-
-                return obj;
+                return ObjectFactory.GetNamedInstance<T>(importMethod.ToString());
             }
             catch
             {
