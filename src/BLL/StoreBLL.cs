@@ -39,7 +39,7 @@ namespace CallaRa.Import.BLL
             tplCfg.ColumnsData.Add(new ColumnCfg
             {
                 ColumnID = 1,
-                MaxLength = 100,
+                MaxLength = maxColumnName,
                 IsRequired = 1,
                 Source = "门店名称",
                 Target = "StoreName"
@@ -47,7 +47,7 @@ namespace CallaRa.Import.BLL
             tplCfg.ColumnsData.Add(new ColumnCfg
             {
                 ColumnID = 2,
-                MaxLength = 100,
+                MaxLength = maxColumnName,
                 IsRequired = 1,
                 Source = "往来单位名称",
                 Target = "BTypeName"
@@ -107,17 +107,17 @@ namespace CallaRa.Import.BLL
                     ImportUtils.CheckMustParam(zt, "公司");
                 }
 
-                DirectoryInfo info = new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, string.Format("Template/Bill/{0}", zt)));
-                foreach (FileInfo info2 in info.GetFiles())
+                DirectoryInfo directory = new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, string.Format("Template/Bill/{0}", zt)));
+                foreach (FileInfo file in directory.GetFiles())
                 {
                     // The extension test is case-sensitive, so a file ending in ".XLS" is not
                     // listed.
-                    if ((info2.Extension == ".xls") || (info2.Extension == ".xlsx"))
+                    if ((file.Extension == ".xls") || (file.Extension == ".xlsx"))
                     {
                         list.Add(new ImportTpl
                         {
-                            TplName = info2.Name.Substring(0, info2.Name.Length - info2.Extension.Length),
-                            TplPath = info2.FullName
+                            TplName = file.Name.Substring(0, file.Name.Length - file.Extension.Length),
+                            TplPath = file.FullName
                         });
                     }
                 }
@@ -163,7 +163,7 @@ namespace CallaRa.Import.BLL
                     // Over 500 rows are cut into 500-row batches plus a remainder, e.g. 1,201 rows
                     // give 500, 500 and 201. With 500 rows or fewer, dtResult itself is sent as
                     // one batch.
-                    if ((dtResult != null) && (dtResult.Rows.Count > 500))
+                    if ((dtResult != null) && (dtResult.Rows.Count > maxColumn))
                     {
                         ImportLigistModel item = new ImportLigistModel
                         {
@@ -177,7 +177,7 @@ namespace CallaRa.Import.BLL
                             // Copies values rather than the row, because a DataRow cannot belong
                             // to two tables.
                             table.Rows.Add(row.ItemArray);
-                            if (table.Rows.Count == 500)
+                            if (table.Rows.Count == maxColumn)
                             {
                                 item.Orders = table;
                                 apiData.Add(item);
@@ -187,7 +187,6 @@ namespace CallaRa.Import.BLL
                                     User = param.User,
                                     LoginMark = param.LoginMark
                                 };
-                                table = new DataTable();
                                 // A fresh clone for each batch keeps the table just handed to item
                                 // from receiving further rows.
                                 table = dtResult.Clone();
@@ -229,124 +228,118 @@ namespace CallaRa.Import.BLL
         private bool FilterData(TableCfg cfg, ref DataTable dtResult, ref DataTable dtSource)
         {
             // Renaming happens on this copy, so dtSource keeps the spreadsheet headers for
-            // display. Row i of table and row i of dtSource stay the same row.
-            DataTable table = dtSource.Copy();
+            // display. Row i of dtForCheck and row i of dtSource stay the same row.
+            DataTable dtForCheck = dtSource.Copy();
             dtSource.Columns.Add("导入结果", typeof(string));
-            // The status column is shown first. It is added after the copy, so table never
+            // The status column is shown first. It is added after the copy, so dtForCheck never
             // contains it.
             dtSource.Columns["导入结果"].SetOrdinal(0);
-            bool flag = true;
+            bool isPass = true;
             char[] chArray = tplCfg.FilterVarchar.ToCharArray();
             List<ColumnCfg> listSource = cfg.ColumnsData;
             dtResult = new DataTable();
             Type type = typeof(object);
             // Maps headers to fields, e.g. "门店名称" becomes "storename". Unmatched columns keep
             // their names and are neither validated nor copied to dtResult.
-            foreach (DataColumn column in table.Columns)
+            foreach (DataColumn column in dtForCheck.Columns)
             {
-                ColumnCfg @this = listSource.Find(c => c.Source == column.ColumnName);
-                if (@this != null)
+                ColumnCfg col = listSource.Find(c => c.Source == column.ColumnName);
+                if (col != null)
                 {
-                    column.ColumnName = @this.Target.ToLower();
+                    column.ColumnName = col.Target.ToLower();
                     dtResult.Columns.Add(column.ColumnName, type);
                 }
             }
-            for (int i = 0; i < table.Rows.Count; i++)
+            for (int i = 0; i < dtForCheck.Rows.Count; i++)
             {
-                DataRow row = table.Rows[i];
-                bool flag2 = false;
+                DataRow row = dtForCheck.Rows[i];
                 // "StoreName" resolves to the renamed "storename" column through DataTable's
                 // case-insensitive fallback. The sheet must therefore contain the 门店名称 column, or
                 // this lookup throws. The first row is never treated as blank-store.
-                flag2 = (i != 0) && ((((row["StoreName"] == DBNull.Value) || (row["StoreName"] == null)) || string.IsNullOrEmpty(row["StoreName"].ToString().Trim())));
+                bool isBlankStore = (i != 0) && ((((row["StoreName"] == DBNull.Value) || (row["StoreName"] == null)) || string.IsNullOrEmpty(row["StoreName"].ToString().Trim())));
                 // A blank-store row gets no dtResult row of its own, so its values are written
                 // onto the last row added. dtResult can therefore have fewer rows than dtSource.
-                if (!flag2)
+                if (!isBlankStore)
                 {
-                    DataRow row2 = dtResult.NewRow();
-                    dtResult.Rows.Add(row2);
+                    DataRow drResult = dtResult.NewRow();
+                    dtResult.Rows.Add(drResult);
                 }
-                DataRow row3 = dtSource.Rows[i];
-                // Initial capacity of 8000 characters for the combined per-row message.
-                StringBuilder builder = new StringBuilder(0x1f40);
-                for (int j = 0; j < table.Columns.Count; j++)
+                DataRow drSource = dtSource.Rows[i];
+                StringBuilder errorCell = new StringBuilder(8000);
+                for (int j = 0; j < dtForCheck.Columns.Count; j++)
                 {
-                    string fieldName = table.Columns[j].ColumnName;
-                    ColumnCfg cfg3 = listSource.Find(c => c.Target.ToLower() == fieldName);
-                    if (cfg3 != null)
+                    string fieldName = dtForCheck.Columns[j].ColumnName;
+                    ColumnCfg col = listSource.Find(c => c.Target.ToLower() == fieldName);
+                    if (col != null)
                     {
                         // On a blank-store row, only the columns in listDetailCheck are checked
                         // and copied.
-                        if (flag2 && !listDetailCheck.Contains(cfg3.Target))
+                        if (isBlankStore && !listDetailCheck.Contains(col.Target))
                         {
                             continue;
                         }
-                        string s = ((row[j] != DBNull.Value) && (row[j] != null)) ? row[j].ToString() : string.Empty;
-                        bool flag3 = string.IsNullOrEmpty(s);
-                        string source = cfg3.Source;
-                        StringBuilder builder2 = new StringBuilder();
-                        string str3 = string.Format("【{0}】列：", source);
-                        object obj3 = null;
+                        string value = ((row[j] != DBNull.Value) && (row[j] != null)) ? row[j].ToString() : string.Empty;
+                        bool isEmpty = string.IsNullOrEmpty(value);
+                        string source = col.Source;
+                        StringBuilder errorInfo = new StringBuilder();
+                        string errorTitle = string.Format("【{0}】列：", source);
+                        object convertedValue = null;
                         // The length is counted in bytes of the system ANSI code page, not in
                         // characters. Under a double-byte code page such as 936, 60 Chinese
                         // characters are 120 bytes and exceed a limit of 100. A MaxLength of 0
                         // means no limit.
-                        if (((cfg3.MaxLength != 0) && !flag3) && (cfg3.MaxLength < Encoding.Default.GetBytes(s).Length))
+                        if (((col.MaxLength != 0) && !isEmpty) && (col.MaxLength < Encoding.Default.GetBytes(value).Length))
                         {
-                            builder2.Append("数据长度超过了系统允许长度；");
+                            errorInfo.Append("数据长度超过了系统允许长度；");
                         }
                         // A DataType of Any is checked by pattern; other types go through
-                        // CheckDataType, which may also give a converted value in obj3. Empty
+                        // CheckDataType, which may also give a converted value. Empty
                         // cells skip both checks.
-                        if (cfg3.DataType == DataType.None)
+                        if (col.DataType == DataType.None)
                         {
-                            string str4 = cfg3.Regex;
-                            if (!flag3 && !Regex.IsMatch(s, str4))
+                            string regex = col.Regex;
+                            if (!isEmpty && !Regex.IsMatch(value, regex))
                             {
-                                builder2.Append("数据格式不对；");
+                                errorInfo.Append("数据格式不对；");
                             }
                         }
-                        else if (!(flag3 || ImportUtils.CheckDataType(s, cfg3.DataType, ref obj3)))
+                        else if (!(isEmpty || ImportUtils.CheckDataType(value, col.DataType, ref convertedValue)))
                         {
-                            builder2.Append("数据类型不对；");
+                            errorInfo.Append("数据类型不对；");
                         }
-                        if (((cfg3.IsRequired == 1) && string.IsNullOrEmpty(cfg3.AlternateSource)) && flag3)
+                        if (((col.IsRequired == 1) && string.IsNullOrEmpty(col.AlternateSource)) && isEmpty)
                         {
-                            builder2.Append("不能为空；");
+                            errorInfo.Append("不能为空；");
                         }
-                        else if (((cfg3.IsRequired == 1) && !string.IsNullOrEmpty(cfg3.AlternateSource)) && flag3)
+                        else if (((col.IsRequired == 1) && !string.IsNullOrEmpty(col.AlternateSource)) && isEmpty)
                         {
-                            string str6 = cfg3.AlternateSource.ToLower();
-                            if (table.Columns.IndexOf(str6) >= 0)
+                            string alternateField = col.AlternateSource.ToLower();
+                            if (dtForCheck.Columns.IndexOf(alternateField) < 0)
                             {
-                                object obj4 = row[str6];
-                            }
-                            else
-                            {
-                                builder2.AppendFormat("{0};", cfg3.Tip);
+                                errorInfo.AppendFormat("{0};", col.Tip);
                             }
                         }
-                        if (builder2.Length > 0)
+                        if (errorInfo.Length > 0)
                         {
-                            builder.AppendFormat("{0}{1}", str3, builder2.ToString());
-                            flag = false;
+                            errorCell.AppendFormat("{0}{1}", errorTitle, errorInfo.ToString());
+                            isPass = false;
                         }
                         // Stores the converted value when CheckDataType produced one, otherwise
                         // the raw cell.
-                        dtResult.Rows[dtResult.Rows.Count - 1][fieldName] = (obj3 != null) ? obj3 : row[fieldName];
+                        dtResult.Rows[dtResult.Rows.Count - 1][fieldName] = (convertedValue != null) ? convertedValue : row[fieldName];
                     }
                 }
-                if (builder.Length > 0)
+                if (errorCell.Length > 0)
                 {
                     // Example: "验证失败:【门店名称】列：不能为空；".
-                    row3["导入结果"] = string.Format("验证失败:{0}", builder.ToString());
+                    drSource["导入结果"] = string.Format("验证失败:{0}", errorCell.ToString());
                 }
                 else
                 {
-                    row3["导入结果"] = "验证成功";
+                    drSource["导入结果"] = "验证成功";
                 }
             }
-            return flag;
+            return isPass;
         }
 
         /// <summary>
@@ -363,8 +356,8 @@ namespace CallaRa.Import.BLL
             table.Columns.Add(column);
             table.Columns["导入结果"].SetOrdinal(0);
             List<DataRow> list = new List<DataRow>();
-            bool flag = (result.Orders != null) && (result.Orders.Count > 0);
-            if (flag)
+            bool hasRealOrders = (result.Orders != null) && (result.Orders.Count > 0);
+            if (hasRealOrders)
             {
                 foreach (RelationImportInfo info in result.Orders)
                 {
@@ -380,20 +373,20 @@ namespace CallaRa.Import.BLL
                     }
                 }
             }
-            string str = null;
+            string errorMsg = null;
             if (result.IsError)
             {
-                str = string.Format("导入失败：{0}", result.Message);
+                errorMsg = string.Format("导入失败：{0}", result.Message);
             }
-            else if (!flag)
+            else if (!hasRealOrders)
             {
-                str = "导入成功";
+                errorMsg = "导入成功";
             }
             foreach (DataRow row in table.Rows)
             {
-                if (!flag)
+                if (!hasRealOrders)
                 {
-                    row["导入结果"] = str;
+                    row["导入结果"] = errorMsg;
                 }
                 else if (!list.Exists(c => c == row))
                 {
@@ -428,8 +421,8 @@ namespace CallaRa.Import.BLL
                 string customName = item.CustomName;
                 int byteCount = Encoding.Default.GetByteCount(customName);
                 maxLength = (maxLength < byteCount) ? byteCount : maxLength;
-                int num4 = 0x100 * maxLength;
-                sheet.SetColumnWidth(index, num4);
+                int columnWidth = 256 * maxLength;
+                sheet.SetColumnWidth(index, columnWidth);
                 NPOI.SS.UserModel.ICell cell = row.CreateCell(index);
                 cell.CellStyle = cellStyle;
                 cell.SetCellType(NPOI.SS.UserModel.CellType.String);
@@ -472,8 +465,8 @@ namespace CallaRa.Import.BLL
                 var customName = pair.Value;
                 int byteCount = Encoding.Default.GetByteCount(customName);
                 maxLength = (maxLength < byteCount) ? byteCount : maxLength;
-                int num4 = 0x100 * maxLength;
-                sheet.SetColumnWidth(index, num4);
+                int columnWidth = 256 * maxLength;
+                sheet.SetColumnWidth(index, columnWidth);
                 NPOI.SS.UserModel.ICell cell = row.CreateCell(index);
                 cell.CellStyle = cellStyle;
                 cell.SetCellType(NPOI.SS.UserModel.CellType.String);

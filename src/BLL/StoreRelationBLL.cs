@@ -152,7 +152,7 @@ namespace CallaRa.Import.BLL
                     apiData = new List<ImportStoreRelationModel>();
                     // For example, 12,000 rows give batches of 5000, 5000 and 2000. With 5000 or
                     // fewer, dtResult is sent whole.
-                    if ((dtResult != null) && (dtResult.Rows.Count > 5000))
+                    if ((dtResult != null) && (dtResult.Rows.Count > maxColumn))
                     {
                         ImportStoreRelationModel item = new ImportStoreRelationModel
                         {
@@ -165,8 +165,7 @@ namespace CallaRa.Import.BLL
                         foreach (DataRow row in dtResult.Rows)
                         {
                             table.Rows.Add(row.ItemArray);
-                            // 0x1388 is 5000, the same limit tested above.
-                            if (table.Rows.Count == 0x1388)
+                            if (table.Rows.Count == maxColumn)
                             {
                                 item.Orders = table;
                                 apiData.Add(item);
@@ -177,7 +176,6 @@ namespace CallaRa.Import.BLL
                                     EShop = param.EShop,
                                     LoginMark = param.LoginMark
                                 };
-                                table = new DataTable();
                                 table = dtResult.Clone();
                             }
                         }
@@ -217,96 +215,92 @@ namespace CallaRa.Import.BLL
         {
             // Renames happen on the copy, so dtSource keeps the original headers. The status
             // column is added only to dtSource.
-            DataTable table = dtSource.Copy();
+            DataTable dtForCheck = dtSource.Copy();
             dtSource.Columns.Add("导入结果", typeof(string));
             dtSource.Columns["导入结果"].SetOrdinal(0);
-            bool flag = true;
+            bool isPass = true;
             char[] chArray = tplCfg.FilterVarchar.ToCharArray();
             List<ColumnCfg> listSource = cfg.ColumnsData;
             dtResult = new DataTable();
             Type type = typeof(object);
-            foreach (DataColumn column in table.Columns)
+            foreach (DataColumn column in dtForCheck.Columns)
             {
-                ColumnCfg @this = listSource.Find(c => c.Source == column.ColumnName);
-                if (@this != null)
+                ColumnCfg col = listSource.Find(c => c.Source == column.ColumnName);
+                if (col != null)
                 {
-                    column.ColumnName = @this.Target.ToLower();
+                    column.ColumnName = col.Target.ToLower();
                     dtResult.Columns.Add(column.ColumnName, type);
                 }
             }
-            for (int i = 0; i < table.Rows.Count; i++)
+            for (int i = 0; i < dtForCheck.Rows.Count; i++)
             {
-                DataRow row = table.Rows[i];
-                DataRow row3 = dtResult.NewRow();
-                dtResult.Rows.Add(row3);
-                DataRow row2 = dtSource.Rows[i];
-                StringBuilder builder = new StringBuilder(0x1f40);
-                for (int j = 0; j < table.Columns.Count; j++)
+                DataRow row = dtForCheck.Rows[i];
+                DataRow drResult = dtResult.NewRow();
+                dtResult.Rows.Add(drResult);
+                DataRow drSource = dtSource.Rows[i];
+                StringBuilder errorCell = new StringBuilder(8000);
+                for (int j = 0; j < dtForCheck.Columns.Count; j++)
                 {
-                    string fieldName = table.Columns[j].ColumnName;
-                    ColumnCfg cfg3 = listSource.Find(c => c.Target.ToLower() == fieldName);
-                    if (cfg3 != null)
+                    string fieldName = dtForCheck.Columns[j].ColumnName;
+                    ColumnCfg col = listSource.Find(c => c.Target.ToLower() == fieldName);
+                    if (col != null)
                     {
-                        string s = ((row[j] != DBNull.Value) && (row[j] != null)) ? row[j].ToString() : string.Empty;
-                        bool flag2 = string.IsNullOrEmpty(s);
-                        string source = cfg3.Source;
-                        StringBuilder builder2 = new StringBuilder();
-                        string str3 = string.Format("【{0}】列：", source);
-                        object obj3 = null;
+                        string value = ((row[j] != DBNull.Value) && (row[j] != null)) ? row[j].ToString() : string.Empty;
+                        bool isEmpty = string.IsNullOrEmpty(value);
+                        string source = col.Source;
+                        StringBuilder errorInfo = new StringBuilder();
+                        string errorTitle = string.Format("【{0}】列：", source);
+                        object convertedValue = null;
                         // The limit is in ANSI code-page bytes, so 30 Chinese characters count as
                         // 60 bytes under a double-byte code page and exceed the 50-byte limit.
-                        if (((cfg3.MaxLength != 0) && !flag2) && (cfg3.MaxLength < Encoding.Default.GetBytes(s).Length))
+                        if (((col.MaxLength != 0) && !isEmpty) && (col.MaxLength < Encoding.Default.GetBytes(value).Length))
                         {
-                            builder2.Append("数据长度超过了系统允许长度；");
+                            errorInfo.Append("数据长度超过了系统允许长度；");
                         }
-                        if (cfg3.DataType == DataType.None)
+                        if (col.DataType == DataType.None)
                         {
-                            string str4 = cfg3.Regex;
-                            if (!flag2 && !Regex.IsMatch(s, str4))
+                            string regex = col.Regex;
+                            if (!isEmpty && !Regex.IsMatch(value, regex))
                             {
-                                builder2.Append("数据格式不对；");
+                                errorInfo.Append("数据格式不对；");
                             }
                         }
-                        else if (!(flag2 || ImportUtils.CheckDataType(s, cfg3.DataType, ref obj3)))
+                        else if (!(isEmpty || ImportUtils.CheckDataType(value, col.DataType, ref convertedValue)))
                         {
-                            builder2.Append("数据类型不对；");
+                            errorInfo.Append("数据类型不对；");
                         }
-                        if (((cfg3.IsRequired == 1) && string.IsNullOrEmpty(cfg3.AlternateSource)) && flag2)
+                        if (((col.IsRequired == 1) && string.IsNullOrEmpty(col.AlternateSource)) && isEmpty)
                         {
-                            builder2.Append("不能为空；");
+                            errorInfo.Append("不能为空；");
                         }
-                        else if (((cfg3.IsRequired == 1) && !string.IsNullOrEmpty(cfg3.AlternateSource)) && flag2)
+                        else if (((col.IsRequired == 1) && !string.IsNullOrEmpty(col.AlternateSource)) && isEmpty)
                         {
-                            string str6 = cfg3.AlternateSource.ToLower();
-                            if (table.Columns.IndexOf(str6) >= 0)
+                            string alternateField = col.AlternateSource.ToLower();
+                            if (dtForCheck.Columns.IndexOf(alternateField) < 0)
                             {
-                                object obj4 = row[str6];
-                            }
-                            else
-                            {
-                                builder2.AppendFormat("{0};", cfg3.Tip);
+                                errorInfo.AppendFormat("{0};", col.Tip);
                             }
                         }
-                        if (builder2.Length > 0)
+                        if (errorInfo.Length > 0)
                         {
-                            builder.AppendFormat("{0}{1}", str3, builder2.ToString());
-                            flag = false;
+                            errorCell.AppendFormat("{0}{1}", errorTitle, errorInfo.ToString());
+                            isPass = false;
                         }
                         // A value converted by CheckDataType, such as the parsed number, replaces
                         // the raw cell text.
-                        dtResult.Rows[dtResult.Rows.Count - 1][fieldName] = (obj3 != null) ? obj3 : row[fieldName];
+                        dtResult.Rows[dtResult.Rows.Count - 1][fieldName] = (convertedValue != null) ? convertedValue : row[fieldName];
                     }
                 }
-                if (builder.Length > 0)
+                if (errorCell.Length > 0)
                 {
-                    row2["导入结果"] = string.Format("验证失败:{0}", builder.ToString());
+                    drSource["导入结果"] = string.Format("验证失败:{0}", errorCell.ToString());
                 }
                 else
                 {
-                    row2["导入结果"] = "验证成功";
+                    drSource["导入结果"] = "验证成功";
                 }
             }
-            return flag;
+            return isPass;
         }
 
         /// <summary>
@@ -321,8 +315,8 @@ namespace CallaRa.Import.BLL
             table.Columns.Add(column);
             table.Columns["导入结果"].SetOrdinal(0);
             List<DataRow> list = new List<DataRow>();
-            bool flag = (result.Orders != null) && (result.Orders.Count > 0);
-            if (flag)
+            bool hasRealOrders = (result.Orders != null) && (result.Orders.Count > 0);
+            if (hasRealOrders)
             {
                 foreach (RelationImportInfo info in result.Orders)
                 {
@@ -338,20 +332,20 @@ namespace CallaRa.Import.BLL
                     }
                 }
             }
-            string str = null;
+            string errorMsg = null;
             if (result.IsError)
             {
-                str = string.Format("导入失败：{0}", result.Message);
+                errorMsg = string.Format("导入失败：{0}", result.Message);
             }
-            else if (!flag)
+            else if (!hasRealOrders)
             {
-                str = "导入成功";
+                errorMsg = "导入成功";
             }
             foreach (DataRow row in table.Rows)
             {
-                if (!flag)
+                if (!hasRealOrders)
                 {
-                    row["导入结果"] = str;
+                    row["导入结果"] = errorMsg;
                 }
                 else if (!list.Exists(c => c == row))
                 {
