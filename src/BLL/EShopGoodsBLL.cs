@@ -195,7 +195,6 @@ namespace CallaRa.Import.BLL
             dtSource.Columns["导入结果"].SetOrdinal(0);
 
             bool result = true;
-            var fc = tplCfg.FilterVarchar.ToCharArray();
             //选择列检查种类
             List<ColumnCfg> colCfg = cfg.ColumnsData;
             dtResult = new DataTable();

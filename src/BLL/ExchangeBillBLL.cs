@@ -93,7 +93,6 @@ namespace CallaRa.Import.BLL
             dtSource.Columns.Add("导入结果", typeof(string));
             dtSource.Columns["导入结果"].SetOrdinal(0);
             bool flag = true;
-            char[] chArray = tplCfg.FilterVarchar.ToCharArray();
             List<ColumnCfg> lstCfg = tplCfg.ColumnsData;
             dtResult = new DataTable();
             dtResult.Columns.Add("seq", typeof(object));

@@ -117,8 +117,6 @@ namespace CallaRa.Import.BLL
 
             bool isValidate = true;
             //模板配置汇总
-            var validateFormat = tplCfg.FilterVarchar;
-            char[] charValidateFormat = validateFormat.ToCharArray();
             var columns = tplCfg.ColumnsData;
 
             dtResult = new DataTable();

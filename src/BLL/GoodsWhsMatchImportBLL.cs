@@ -208,8 +208,6 @@ namespace CallaRa.Import.BLL
             //是否验证通过  
             bool isOk = true;
 
-            var integerChar = tplCfg.FilterVarchar.ToCharArray();
-
             List<ColumnCfg> headCfg = tplCfg.ColumnsData;
             //dt建列
             dtResult = new DataTable();

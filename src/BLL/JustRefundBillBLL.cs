@@ -98,8 +98,7 @@ namespace CallaRa.Import.BLL
 			DataTable dt = dtSource.Copy();
 			dtSource.Columns.Add("导入结果", typeof(string));
 			dtSource.Columns["导入结果"].SetOrdinal(0);
-			bool filterVarchar = true;
-			tplCfg.FilterVarchar.ToCharArray();
+			bool isPass = true;
 			List<ColumnCfg> tplDetails = tplCfg.ColumnsData;
 			dtResult = new DataTable();
 			dtResult.Columns.Add("seq", typeof(object));
@@ -208,7 +207,7 @@ namespace CallaRa.Import.BLL
 								resultError.AppendFormat("{0}{1}", columnError, sbError.ToString());
 								// Any error fails the whole sheet, but checking continues so every
 								// row receives its own message.
-								filterVarchar = false;
+								isPass = false;
 							}
 							// seq is the sheet row index, echoed back as Seq so service results
 							// can be written to the right row.
@@ -221,7 +220,7 @@ namespace CallaRa.Import.BLL
 				}
 				drS["导入结果"] = resultError.Length > 0 ? string.Format("验证失败:{0}", resultError.ToString()) : "验证成功";
 			}
-			return filterVarchar;
+			return isPass;
 		}
 
 		public override DataTable GetResult(DataTable tmpXlsForceDt, ResultBase result)

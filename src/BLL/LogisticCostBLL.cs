@@ -212,7 +212,6 @@ namespace CallaRa.Import.BLL
             bool isPass = true;
 
             DataTable dtFilter = new DataTable();
-            var charFilter = tplCfg.FilterVarchar.ToCharArray();
 
             List<ColumnCfg> listCfg = cfg.ColumnsData;
             //列名改为系统枚举值，以防转excel转时发生错误

@@ -104,7 +104,6 @@ namespace CallaRa.Import.BLL
             dtSource.Columns.Add("导入结果", typeof(string));
             dtSource.Columns["导入结果"].SetOrdinal(0);
             bool isValid = true;
-            var CharArray = tplCfg.FilterVarchar.ToCharArray();
             List<ColumnCfg> column = tplCfg.ColumnsData;
             dtResult = new DataTable();
             dtResult.Columns.Add("seq", typeof(object));

@@ -128,7 +128,6 @@ namespace CallaRa.Import.BLL
             dtSource.Columns["导入结果"].SetOrdinal(0); //放在第一列
             DataTable dtFilter = new DataTable();
             bool isPass = true;
-            var charFilter = tplCfg.FilterVarchar.ToCharArray();
 
             List<ColumnCfg> listCfg = cfg.ColumnsData;
             //列名改为系统枚举值，以防转excel转时发生错误

@@ -333,7 +333,6 @@ namespace CallaRa.Import.BLL
             dtDetails.Columns.Add("eshopqty", typeof(object));
 
             bool result = true;
-            tplCfg.FilterVarchar.ToCharArray();
 
             List<ColumnCfg> colCfgList = cfg.ColumnsData;
             dtResult = new DataTable();

@@ -99,8 +99,7 @@ namespace CallaRa.Import.BLL
             DataTable dt = dtSource.Copy();
             dtSource.Columns.Add("导入结果", typeof(string));
             dtSource.Columns["导入结果"].SetOrdinal(0);
-            bool filterVarchar = true;
-            tplCfg.FilterVarchar.ToCharArray();
+            bool isPass = true;
             List<ColumnCfg> tplDetails = tplCfg.ColumnsData;
             dtResult = new DataTable();
             // seq holds the sheet row index. The service returns it as Seq, and GetResult uses it
@@ -220,7 +219,7 @@ namespace CallaRa.Import.BLL
                                 resultError.AppendFormat("{0}{1}", columnError, sbError.ToString());
                                 // One bad cell fails the whole sheet, but all rows are still
                                 // checked so each gets its own message.
-                                filterVarchar = false;
+                                isPass = false;
                             }
                             dtResult.Rows[dtResult.Rows.Count - 1]["seq"] = rowIndex;
                             // A converted value is stored when the type check produced one.
@@ -233,7 +232,7 @@ namespace CallaRa.Import.BLL
                 }
                 drS["导入结果"] = resultError.Length > 0 ? string.Format("验证失败:{0}", resultError.ToString()) : "验证成功";
             }
-            return filterVarchar;
+            return isPass;
         }
 
         public override DataTable GetResult(DataTable tmpXlsForceDt, ResultBase result)

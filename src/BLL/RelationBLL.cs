@@ -200,9 +200,6 @@ namespace CallaRa.Import.BLL
 
             bool isOk = true;
 
-            string fileterStr = tplCfg.FilterVarchar;
-            char[] filterArr = fileterStr.ToCharArray();
-
             List<ColumnCfg> colCfgs = cfg.ColumnsData;
             dtResult = new DataTable();
 

@@ -235,7 +235,6 @@ namespace CallaRa.Import.BLL
             // contains it.
             dtSource.Columns["导入结果"].SetOrdinal(0);
             bool isPass = true;
-            char[] chArray = tplCfg.FilterVarchar.ToCharArray();
             List<ColumnCfg> listSource = cfg.ColumnsData;
             dtResult = new DataTable();
             Type type = typeof(object);

@@ -219,7 +219,6 @@ namespace CallaRa.Import.BLL
             dtSource.Columns.Add("导入结果", typeof(string));
             dtSource.Columns["导入结果"].SetOrdinal(0);
             bool isPass = true;
-            char[] chArray = tplCfg.FilterVarchar.ToCharArray();
             List<ColumnCfg> listSource = cfg.ColumnsData;
             dtResult = new DataTable();
             Type type = typeof(object);

@@ -120,7 +120,6 @@ namespace CallaRa.Import.BLL
             dtSource.Columns.Add("导入结果", typeof(string));
             dtSource.Columns["导入结果"].SetOrdinal(0);
             bool finalPass = true;
-            char[] varChars = tplCfg.FilterVarchar.ToCharArray();
             List<ColumnCfg> lstCols = tplCfg.ColumnsData;
             //过滤后数据
 
