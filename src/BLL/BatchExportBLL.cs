@@ -486,7 +486,7 @@ namespace CallaRa.Import.BLL
             ICellStyle style = wk.CreateCellStyle();
             IFont font = wk.CreateFont();
             font.Boldweight = (short)FontBoldWeight.Bold;//加粗  
-            font.FontHeightInPoints = (short)16;
+            font.FontHeightInPoints = 16;
             style.SetFont(font);
             style.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
             titleCell.CellStyle = style;
@@ -499,13 +499,13 @@ namespace CallaRa.Import.BLL
             // them.
             if (columnRow.Cells.Count == 0)
             {
-                ICellStyle style2 = wk.CreateCellStyle();
-                IFont font2 = wk.CreateFont();
+                ICellStyle headerStyle = wk.CreateCellStyle();
+                IFont headerFont = wk.CreateFont();
 
-                font2.Boldweight = (short)FontBoldWeight.Bold;//加粗  
-                font2.FontHeightInPoints = (short)10;
-                style2.SetFont(font2);
-                style2.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+                headerFont.Boldweight = (short)FontBoldWeight.Bold;//加粗  
+                headerFont.FontHeightInPoints = 10;
+                headerStyle.SetFont(headerFont);
+                headerStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
 
                 int j = 0;
 
@@ -534,7 +534,7 @@ namespace CallaRa.Import.BLL
                     string field = detailField.DataField ?? string.Empty;
                     string caption = field == "行号" ? "行号" : detailField.Caption ?? string.Empty;
                     ICell cell = columnRow.CreateCell(j);
-                    cell.CellStyle = style2;
+                    cell.CellStyle = headerStyle;
                     cell.SetCellValue(caption);
 
                     //添加备注指定表头对应的dataField

@@ -92,7 +92,7 @@ namespace CallaRa.Import.BLL
             DataTable dt = dtSource.Copy();
             dtSource.Columns.Add("导入结果", typeof(string));
             dtSource.Columns["导入结果"].SetOrdinal(0);
-            bool flag = true;
+            bool isPass = true;
             List<ColumnCfg> lstCfg = tplCfg.ColumnsData;
             dtResult = new DataTable();
             dtResult.Columns.Add("seq", typeof(object));
@@ -114,8 +114,8 @@ namespace CallaRa.Import.BLL
                 DataRow sourceRow = dt.Rows[i];
                 DataRow dataRow = dtSource.Rows[i];
                 StringBuilder builder = new StringBuilder(8000);
-                DataRow row2 = dtResult.NewRow();
-                dtResult.Rows.Add(row2);
+                DataRow drResult = dtResult.NewRow();
+                dtResult.Rows.Add(drResult);
                 for (int j = 0; j < dt.Columns.Count; j++)
                 {
                     string fieldName = dt.Columns[j].ColumnName;
@@ -199,12 +199,12 @@ namespace CallaRa.Import.BLL
                                     failBuild.AppendFormat("{0};", Cfg.Tip);
                                 }
                             }
-                            // Errors from every column of the row are collected. flag turns false,
+                            // Errors from every column of the row are collected. isPass turns false,
                             // but the loop continues so each row gets its full message.
                             if (failBuild.Length > 0)
                             {
                                 builder.AppendFormat("{0}{1}", errColumnName, failBuild.ToString());
-                                flag = false;
+                                isPass = false;
                             }
                             // seq is the row's index in the sheet. GetResult uses it to map
                             // back-end messages to rows, so both tables must keep the same row
@@ -218,7 +218,7 @@ namespace CallaRa.Import.BLL
                 }
                 dataRow["导入结果"] = builder.Length > 0 ? string.Format("验证失败:{0}", builder.ToString()) : "验证成功";
             }
-            return flag;
+            return isPass;
         }
         /// <summary>
         /// 获取导出Excel数据

@@ -445,27 +445,27 @@ namespace CallaRa.Import.BLL
 
             headRow.HeightInPoints = 25;
 
-            int num = 0;
+            int columnIndex = 0;
             int maxLength = 0;
 
             foreach (TplCfg col in cfg)
             {
                 string title = col.CustomName;
-                int temp = System.Text.Encoding.Default.GetByteCount(title);
-                maxLength = maxLength < temp ? temp : maxLength;
+                int byteCount = System.Text.Encoding.Default.GetByteCount(title);
+                maxLength = maxLength < byteCount ? byteCount : maxLength;
 
                 // Width is in 1/256 of a character and uses the running maximum, so a column is
                 // never narrower than the one before it. Example: headers of 8 bytes and then 4
                 // bytes both get 2048.
                 int columnWidth = 256 * (maxLength);
-                sheet.SetColumnWidth(num, columnWidth);
+                sheet.SetColumnWidth(columnIndex, columnWidth);
 
-                ICell headCell = headRow.CreateCell(num);
+                ICell headCell = headRow.CreateCell(columnIndex);
                 headCell.CellStyle = headCellStyle;
                 headCell.SetCellType(CellType.String);
                 headCell.SetCellValue(title);
 
-                num++;
+                columnIndex++;
             }
 
             if (!Directory.Exists(directoryPath))
@@ -507,26 +507,26 @@ namespace CallaRa.Import.BLL
 
             headRow.HeightInPoints = 25;
 
-            int num = 0;
+            int columnIndex = 0;
             int maxLength = 0;
 
             foreach (KeyValuePair<int, string> col in cfg)
             {
                 string title =col.Value;
-                int temp = System.Text.Encoding.Default.GetByteCount(title);
-                maxLength = maxLength < temp ? temp : maxLength;
+                int byteCount = System.Text.Encoding.Default.GetByteCount(title);
+                maxLength = maxLength < byteCount ? byteCount : maxLength;
 
                 // This uses the running maximum byte count times 256, so widths never shrink from
                 // left to right.
                 int columnWidth = 256 * (maxLength);
-                sheet.SetColumnWidth(num, columnWidth);
+                sheet.SetColumnWidth(columnIndex, columnWidth);
 
-                ICell headCell = headRow.CreateCell(num);
+                ICell headCell = headRow.CreateCell(columnIndex);
                 headCell.CellStyle = headCellStyle;
                 headCell.SetCellType(CellType.String);
                 headCell.SetCellValue(title);
 
-                num++;
+                columnIndex++;
             }
 
             if (!Directory.Exists(directoryPath))

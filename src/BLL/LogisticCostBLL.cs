@@ -216,7 +216,7 @@ namespace CallaRa.Import.BLL
             List<ColumnCfg> listCfg = cfg.ColumnsData;
             //列名改为系统枚举值，以防转excel转时发生错误
             dtResult = new DataTable();
-            var type = typeof(object);//typeof(object);
+            var type = typeof(object);
             // Matched headers are renamed to the lowercased Target, and a result column of type
             // object is added so converted values of any type fit. Unmatched headers keep their
             // names and get no result column.
@@ -448,27 +448,27 @@ namespace CallaRa.Import.BLL
             headerStyle.VerticalAlignment = VerticalAlignment.Center;
             row.HeightInPoints = 25;//行高
 
-            int rowIndex = 0;
+            int columnIndex = 0;
             int byteWidth = 0;
             //第一行为标题
             foreach (var item in cfg)
             {
                 string title = item.CustomName;
                 //获取当前列的宽度，然后对比本列的长度， 取最大值
-                int cur = System.Text.Encoding.Default.GetByteCount(title);//自定义字段内容的字节数
+                int byteCount = System.Text.Encoding.Default.GetByteCount(title);//自定义字段内容的字节数
                 // The width is the largest byte count seen so far, so widths never shrink left to
                 // right. Titles of 8, 4 and 6 bytes give widths of 8, 8 and 8 characters.
-                byteWidth = byteWidth < cur ? cur : byteWidth;
+                byteWidth = byteWidth < byteCount ? byteCount : byteWidth;
                 // NPOI column width is in 1/256ths of a character.
                 int columnWidth = 256 * byteWidth;
                 //根据内容查出绝对宽度
-                sheet.SetColumnWidth(rowIndex, columnWidth);
+                sheet.SetColumnWidth(columnIndex, columnWidth);
 
-                ICell cell = row.CreateCell(rowIndex);
+                ICell cell = row.CreateCell(columnIndex);
                 cell.CellStyle = headerStyle;
                 cell.SetCellType(CellType.String);
                 cell.SetCellValue(title);
-                rowIndex++;
+                columnIndex++;
             }
             if (!Directory.Exists(directoryPath))
             {
@@ -497,24 +497,24 @@ namespace CallaRa.Import.BLL
             headerStyle.VerticalAlignment = VerticalAlignment.Center;
             row.HeightInPoints = 25;//行高
 
-            int rowIndex = 0;
+            int columnIndex = 0;
             int byteWidth = 0;
             //第一行为标题
             foreach (var item in cfg)
             {
                 string title = item.Value;
                 //获取当前列的宽度，然后对比本列的长度， 取最大值
-                int cur = System.Text.Encoding.Default.GetByteCount(title);//自定义字段内容的字节数
-                byteWidth = byteWidth < cur ? cur : byteWidth;
+                int byteCount = System.Text.Encoding.Default.GetByteCount(title);//自定义字段内容的字节数
+                byteWidth = byteWidth < byteCount ? byteCount : byteWidth;
                 int columnWidth = 256 * byteWidth;
                 //根据内容查出绝对宽度
-                sheet.SetColumnWidth(rowIndex, columnWidth);
+                sheet.SetColumnWidth(columnIndex, columnWidth);
 
-                ICell cell = row.CreateCell(rowIndex);
+                ICell cell = row.CreateCell(columnIndex);
                 cell.CellStyle = headerStyle;
                 cell.SetCellType(CellType.String);
                 cell.SetCellValue(title);
-                rowIndex++;
+                columnIndex++;
             }
             if (!Directory.Exists(directoryPath))
             {

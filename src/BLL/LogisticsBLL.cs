@@ -132,7 +132,7 @@ namespace CallaRa.Import.BLL
             List<ColumnCfg> listCfg = cfg.ColumnsData;
             //列名改为系统枚举值，以防转excel转时发生错误
             dtResult = new DataTable();
-            var type = typeof(object);//typeof(object);
+            var type = typeof(object);
             foreach (DataColumn column in dtSourceByClone.Columns)
             {
                 var src = listCfg.Find(c => c.Source == column.ColumnName);

@@ -395,32 +395,32 @@ namespace CallaRa.Import.BLL
             NPOI.HSSF.UserModel.HSSFWorkbook wk = new NPOI.HSSF.UserModel.HSSFWorkbook();
             ISheet sheet = wk.CreateSheet(sheetName);
             IRow headerRow = sheet.CreateRow(0);
-            ICellStyle cellSstyle = wk.CreateCellStyle();
+            ICellStyle cellStyle = wk.CreateCellStyle();
             NPOI.SS.UserModel.IFont cellFontStyle = wk.CreateFont();
             cellFontStyle.Color = NPOI.HSSF.Util.HSSFColor.Black.Index;
-            cellSstyle.SetFont(cellFontStyle);
-            cellSstyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
-            cellSstyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
+            cellStyle.SetFont(cellFontStyle);
+            cellStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+            cellStyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
 
             headerRow.HeightInPoints = 25;
-            int colCount = 0;
-            int maxEncoding = 0;
+            int columnIndex = 0;
+            int maxLength = 0;
             foreach (TplCfg c in cfg)
             {
                 string text = c.CustomName;
                 int len = System.Text.Encoding.Default.GetByteCount(text);
                 // Width uses the largest header byte count seen so far, so column widths never
                 // shrink from left to right.
-                maxEncoding = maxEncoding < len ? len : maxEncoding;
+                maxLength = maxLength < len ? len : maxLength;
                 // NPOI column width is in 1/256 of a character. For example, a 12-byte header
                 // gives 256 × 12 = 3072.
-                int width = 256 * maxEncoding;
-                sheet.SetColumnWidth(colCount, width);
-                ICell cell = headerRow.CreateCell(colCount);
-                cell.CellStyle = cellSstyle;
+                int width = 256 * maxLength;
+                sheet.SetColumnWidth(columnIndex, width);
+                ICell cell = headerRow.CreateCell(columnIndex);
+                cell.CellStyle = cellStyle;
                 cell.SetCellType(CellType.String);
                 cell.SetCellValue(text);
-                colCount++;
+                columnIndex++;
             }
             // The target folder is created when absent so the file write does not fail.
             if (!Directory.Exists(directoryPath))
@@ -442,28 +442,28 @@ namespace CallaRa.Import.BLL
             NPOI.HSSF.UserModel.HSSFWorkbook wk = new NPOI.HSSF.UserModel.HSSFWorkbook();
             ISheet sheet = wk.CreateSheet(sheetName);
             IRow headerRow = sheet.CreateRow(0);
-            ICellStyle cellSstyle = wk.CreateCellStyle();
+            ICellStyle cellStyle = wk.CreateCellStyle();
             NPOI.SS.UserModel.IFont cellFontStyle = wk.CreateFont();
             cellFontStyle.Color = NPOI.HSSF.Util.HSSFColor.Black.Index;
-            cellSstyle.SetFont(cellFontStyle);
-            cellSstyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
-            cellSstyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
+            cellStyle.SetFont(cellFontStyle);
+            cellStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+            cellStyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
 
             headerRow.HeightInPoints = 25;
-            int colCount = 0;
-            int maxEncoding = 0;
+            int columnIndex = 0;
+            int maxLength = 0;
             foreach (var c in cfg)
             {
                 string text = c.Value;
                 int len = System.Text.Encoding.Default.GetByteCount(text);
-                maxEncoding = maxEncoding < len ? len : maxEncoding;
-                int width = 256 * maxEncoding;
-                sheet.SetColumnWidth(colCount, width);
-                ICell cell = headerRow.CreateCell(colCount);
-                cell.CellStyle = cellSstyle;
+                maxLength = maxLength < len ? len : maxLength;
+                int width = 256 * maxLength;
+                sheet.SetColumnWidth(columnIndex, width);
+                ICell cell = headerRow.CreateCell(columnIndex);
+                cell.CellStyle = cellStyle;
                 cell.SetCellType(CellType.String);
                 cell.SetCellValue(text);
-                colCount++;
+                columnIndex++;
             }
             if (!Directory.Exists(directoryPath))
             {

@@ -521,30 +521,30 @@ namespace CallaRa.Import.BLL
             NPOI.SS.UserModel.ISheet sheet = hssfworkbook.CreateSheet(sheetName);
             NPOI.SS.UserModel.IRow headerRow = sheet.CreateRow(0); //生成第一行单元格
 
-            ICellStyle psd = hssfworkbook.CreateCellStyle();
+            ICellStyle headerStyle = hssfworkbook.CreateCellStyle();
             IFont newFont = hssfworkbook.CreateFont();
             newFont.Color = HSSFColor.Black.Index;
-            psd.SetFont(newFont);
-            psd.Alignment = HorizontalAlignment.Center;
-            psd.VerticalAlignment = VerticalAlignment.Center;
+            headerStyle.SetFont(newFont);
+            headerStyle.Alignment = HorizontalAlignment.Center;
+            headerStyle.VerticalAlignment = VerticalAlignment.Center;
             headerRow.HeightInPoints = 25;
 
             int i = 0;
-            int maxLenth = 0;
+            int maxLength = 0;
             foreach (TplCfg tp in cfg)
             {
                 #region 表头
                 string columnName = tp.CustomName;
-                int ifrLen = System.Text.Encoding.Default.GetByteCount(columnName);
-                maxLenth = maxLenth < ifrLen ? ifrLen : maxLenth;
-                // Width is in 1/256 of a character. maxLenth is a running maximum, so each column
+                int byteCount = System.Text.Encoding.Default.GetByteCount(columnName);
+                maxLength = maxLength < byteCount ? byteCount : maxLength;
+                // Width is in 1/256 of a character. maxLength is a running maximum, so each column
                 // is as wide as the widest header so far: headers of 8 then 4 bytes both get 2048.
                 // NPOI rejects widths above 255 characters.
-                int ByteCounts = 256 * maxLenth;
-                sheet.SetColumnWidth(i, ByteCounts);
+                int columnWidth = 256 * maxLength;
+                sheet.SetColumnWidth(i, columnWidth);
 
                 NPOI.SS.UserModel.ICell fromCell = headerRow.CreateCell(i);
-                fromCell.CellStyle = psd;
+                fromCell.CellStyle = headerStyle;
                 fromCell.SetCellType(CellType.String);
                 fromCell.SetCellValue(columnName);
                 i++;
@@ -578,27 +578,27 @@ namespace CallaRa.Import.BLL
             NPOI.SS.UserModel.ISheet sheet = hssfworkbook.CreateSheet(sheetName);
             NPOI.SS.UserModel.IRow headerRow = sheet.CreateRow(0); //生成第一行单元格
 
-            ICellStyle psd = hssfworkbook.CreateCellStyle();
+            ICellStyle headerStyle = hssfworkbook.CreateCellStyle();
             IFont newFont = hssfworkbook.CreateFont();
             newFont.Color = HSSFColor.Black.Index;
-            psd.SetFont(newFont);
-            psd.Alignment = HorizontalAlignment.Center;
-            psd.VerticalAlignment = VerticalAlignment.Center;
+            headerStyle.SetFont(newFont);
+            headerStyle.Alignment = HorizontalAlignment.Center;
+            headerStyle.VerticalAlignment = VerticalAlignment.Center;
             headerRow.HeightInPoints = 25;
 
             int i = 0;
-            int maxLenth = 0;
+            int maxLength = 0;
             foreach (KeyValuePair<int, string> tp in cfg)
             {
                 #region 表头
                 string columnName = tp.Value;
-                int ifrLen = System.Text.Encoding.Default.GetByteCount(columnName);
-                maxLenth = maxLenth < ifrLen ? ifrLen : maxLenth;
-                int ByteCounts = 256 * maxLenth;
-                sheet.SetColumnWidth(i, ByteCounts);
+                int byteCount = System.Text.Encoding.Default.GetByteCount(columnName);
+                maxLength = maxLength < byteCount ? byteCount : maxLength;
+                int columnWidth = 256 * maxLength;
+                sheet.SetColumnWidth(i, columnWidth);
 
                 NPOI.SS.UserModel.ICell fromCell = headerRow.CreateCell(i);
-                fromCell.CellStyle = psd;
+                fromCell.CellStyle = headerStyle;
                 fromCell.SetCellType(CellType.String);
                 fromCell.SetCellValue(columnName);
                 i++;
