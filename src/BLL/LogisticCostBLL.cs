@@ -251,7 +251,7 @@ namespace CallaRa.Import.BLL
 
                 // dtSource and the clone have the same row count, so index i puts the error text
                 // on the matching displayed row.
-                DataRow dtTemp = dtSource.Rows[i];//用来记录报错内容
+                DataRow drSource = dtSource.Rows[i];//用来记录报错内容
                 StringBuilder errMsg = new StringBuilder(8000);
                 for (int j = 0; j < dtSourceByClone.Columns.Count; j++)
                 {
@@ -345,7 +345,7 @@ namespace CallaRa.Import.BLL
                 }//验证列结束
 
                 // Every source row gets either 验证成功 or 验证失败 followed by the per-column messages.
-                dtTemp["导入结果"] = errMsg.Length > 0 ? string.Format("验证失败:{0}", errMsg.ToString()) : "验证成功";
+                drSource["导入结果"] = errMsg.Length > 0 ? string.Format("验证失败:{0}", errMsg.ToString()) : "验证成功";
             }
 
             return isPass;

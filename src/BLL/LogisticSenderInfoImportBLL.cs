@@ -104,27 +104,27 @@ namespace CallaRa.Import.BLL
             dtSource.Columns.Add("导入结果", typeof(string));
             dtSource.Columns["导入结果"].SetOrdinal(0);
             bool isValid = true;
-            List<ColumnCfg> column = tplCfg.ColumnsData;
+            List<ColumnCfg> columnCfgs = tplCfg.ColumnsData;
             dtResult = new DataTable();
             dtResult.Columns.Add("seq", typeof(object));
             var convertType = typeof(object); //都转成object类型，后面再转换成具体类型
             //重新生成datatable的架构，将original字段替换成target字段
-            foreach (DataColumn column2 in dtImport.Columns)
+            foreach (DataColumn column in dtImport.Columns)
             {
-                var cfg = column.Find(c => c.Source == column2.ColumnName);
+                var cfg = columnCfgs.Find(c => c.Source == column.ColumnName);
                 if (cfg != null)
                 {
                     // Columns are renamed to the lower-cased Target. DataTable names ignore case,
                     // so two configs with the same Target in any casing would make Add throw.
-                    column2.ColumnName = cfg.Target.ToLower();
-                    dtResult.Columns.Add(column2.ColumnName, convertType);
+                    column.ColumnName = cfg.Target.ToLower();
+                    dtResult.Columns.Add(column.ColumnName, convertType);
                 }
             }
             //导入的行
             for (int dataRowIndex = 0; dataRowIndex < dtImport.Rows.Count; dataRowIndex++)
             {
                 var dr = dtImport.Rows[dataRowIndex];
-                var dr2 = dtSource.Rows[dataRowIndex];
+                var drSource = dtSource.Rows[dataRowIndex];
                 StringBuilder resultBuilder = new StringBuilder(8000);
                 var row = dtResult.NewRow();
                 // The row is added before its fields are filled, so Rows.Count - 1 below always
@@ -140,7 +140,7 @@ namespace CallaRa.Import.BLL
                         continue;
                     }
                     //配置列
-                    var columnItem = column.Find(c => c.Target.ToLower() == fieldName);
+                    var columnItem = columnCfgs.Find(c => c.Target.ToLower() == fieldName);
                     if (columnItem == null)
                     {
                         continue;
@@ -249,7 +249,7 @@ namespace CallaRa.Import.BLL
                 }
 
                 // Every source row gets a status, whether or not the whole import is valid.
-                dr2["导入结果"] = resultBuilder.Length > 0 ? string.Format("验证失败:{0}", resultBuilder.ToString()) : "验证成功";
+                drSource["导入结果"] = resultBuilder.Length > 0 ? string.Format("验证失败:{0}", resultBuilder.ToString()) : "验证成功";
             }
 
             return isValid;
@@ -292,14 +292,14 @@ namespace CallaRa.Import.BLL
 
             // Used only when there are no items: every row then gets either the overall failure
             // message or 导入成功.
-            var result1 = result.IsError ? string.Format("导入失败：{0}", result.Message) : hasItem ? null : "导入成功";
+            var errorMsg = result.IsError ? string.Format("导入失败：{0}", result.Message) : hasItem ? null : "导入成功";
 
             for (int i = 0; i < table.Rows.Count; i++)
             {
                 var r = table.Rows[i];
                 if (!hasItem)
                 {
-                    r["导入结果"] = result1;
+                    r["导入结果"] = errorMsg;
                 }
                 //判断结果
                 else

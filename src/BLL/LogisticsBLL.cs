@@ -155,7 +155,7 @@ namespace CallaRa.Import.BLL
                 DataRow drSet = dtResult.NewRow();
                 dtResult.Rows.Add(drSet);
 
-                DataRow dtTemp = dtSource.Rows[i];//用来记录报错内容
+                DataRow drSource = dtSource.Rows[i];//用来记录报错内容
                 StringBuilder errMsg = new StringBuilder(maxColumn);
                 for (int j = 0; j < dtSourceByClone.Columns.Count; j++)
                 {
@@ -249,7 +249,7 @@ namespace CallaRa.Import.BLL
                     dtResult.Rows[dtResult.Rows.Count - 1]["seq"] = i;
                 }//验证列结束
 
-                dtTemp["导入结果"] = errMsg.Length > 0 ? string.Format("验证失败:{0}", errMsg.ToString()) : "验证成功";
+                drSource["导入结果"] = errMsg.Length > 0 ? string.Format("验证失败:{0}", errMsg.ToString()) : "验证成功";
             }
 
             return isPass;

@@ -338,13 +338,13 @@ namespace CallaRa.Import.BLL
             dtResult = new DataTable();
             foreach (DataColumn col in dt.Columns)
             {
-                ColumnCfg col_ = colCfgList.Find(c => c.Source == col.ColumnName);
-                if (col_ != null)
+                ColumnCfg colCfg = colCfgList.Find(c => c.Source == col.ColumnName);
+                if (colCfg != null)
                 {
                     // This renames columns in the working copy only. dtSource keeps the user's
                     // headings for display, while dt and dtResult use lower-case target names from
                     // here on.
-                    col.ColumnName = col_.Target.ToLower();
+                    col.ColumnName = colCfg.Target.ToLower();
                     dtResult.Columns.Add(col.ColumnName, typeof(object));
                 }
             }
