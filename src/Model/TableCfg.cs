@@ -21,10 +21,5 @@ namespace CallaRa.Import.Model
         /// 列配置
         /// </summary>
         public List<ColumnCfg> ColumnsData { get; set; }
-
-        /// <summary>
-        /// 需过滤的字符
-        /// </summary>
-        public string FilterVarchar { get; set; } = string.Empty;
     }
 }
